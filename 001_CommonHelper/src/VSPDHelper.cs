@@ -1,0 +1,743 @@
+using LogHelper;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO.Ports;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Win32;
+using M_Model;
+
+namespace CommonHelper
+{
+    public partial class VSPDHelper
+    {
+        public static string version = "";
+
+        public VSPDHelper()
+        {
+        }
+
+
+        #region VSPD DLL
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool CreatePair([MarshalAs(UnmanagedType.AsAny)] [In] object p1, [MarshalAs(UnmanagedType.AsAny)] [In] object p2);
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool DeletePair(StringBuilder DevicePath);
+        [DllImport("vspdctl.dll", EntryPoint = "DeleteAll", SetLastError = true)] private static extern bool DeleteAllPairs();
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool SetStrictBaudrate(StringBuilder Device, bool bSetStrictBaudrate);
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool SetBreak(StringBuilder Device, bool bBreak);
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool SetAccessList(StringBuilder Device, IntPtr vspdProgAccessList, int AclSize);
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool SetWiring(StringBuilder Device, IntPtr vspdWiring, int size);
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)]
+        private static extern bool QueryBus(IntPtr PortStruct, uint Size, IntPtr PortListBuff, uint BufferSize);
+
+
+        #region swig_definitions
+        [StructLayout(LayoutKind.Sequential)]
+        private class PortEntryList
+        {
+            public uint Count;
+            [MarshalAs(UnmanagedType.AsAny)]
+            public PortEntry[] Items;
+
+            public PortEntryList()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class PortStatusBlock
+        {
+            public uint Size;
+            public uint Command;
+            public uint Flags;
+            public uint Status;
+            public uint Timeout;
+            public ulong Token;
+            public uint Reserved;
+            public uint Capacity;
+            public ModeBlock Modes;
+            public ByteTriplet Triplet;
+            public ByteQuad Quad;
+            public CounterBlock Counters;
+            public WordBlock Word;
+            public PortEntryList Entries;
+
+            public PortStatusBlock()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class PortEntry
+        {
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 512)]
+            public string PortName;
+            public int Index;
+
+            public PortEntry()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class ModeBlock
+        {
+            public uint Value;
+
+            public ModeBlock()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class CounterBlock
+        {
+            public uint Limit;
+            public uint Threshold;
+            public int Low;
+            public int High;
+
+            public CounterBlock()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class ByteTriplet
+        {
+            public byte ValueA;
+            public byte ValueB;
+            public byte ValueC;
+
+            public ByteTriplet()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class WordBlock
+        {
+            public uint Value;
+
+            public WordBlock()
+            {
+            }
+        };
+
+        [StructLayout(LayoutKind.Sequential)]
+        private class ByteQuad
+        {
+            public byte Byte1;
+            public byte Byte2;
+            public byte Byte3;
+            public byte Byte4;
+
+            public ByteQuad()
+            {
+            }
+        };
+        #endregion
+
+        #endregion
+
+
+        #region Property
+        public bool InstalledVSPD
+        {
+            get
+            {
+                try
+                {
+                    bool b = false;
+                    // Any exception while reading the registry, such as a missing key, is reported
+                    // as not installed. Note that the lookup may also start a registered program.
+                    return SearchInstallKey("\\com0com", @"vsp0com.exe", ref b);
+                }
+                catch
+                {
+                    return false;
+                }
+            }
+        }
+        #endregion
+
+        #region 事件
+        private InstallVSPDHandle installVSPDHandler;
+        public event InstallVSPDHandle InstallVSPDEvent
+        {
+            add
+            {
+                // Lock-free add: the new delegate is combined and swapped in with CompareExchange.
+                // The loop repeats until no other thread has changed the field between the read
+                // and the swap.
+                InstallVSPDHandle InstallVSPDEventHandle;
+                InstallVSPDHandle x = installVSPDHandler;
+                do
+                {
+                    InstallVSPDEventHandle = x;
+                    InstallVSPDHandle value2 = (InstallVSPDHandle)Delegate.Combine(InstallVSPDEventHandle, value);
+                    x = Interlocked.CompareExchange(ref installVSPDHandler, value2, InstallVSPDEventHandle);
+                }
+                while ((object)x != (object)InstallVSPDEventHandle);
+            }
+            remove
+            {
+                // Same compare-and-swap loop as add, using Delegate.Remove.
+                InstallVSPDHandle InstallVSPDEventHandle;
+                InstallVSPDHandle x = installVSPDHandler;
+                do
+                {
+                    InstallVSPDEventHandle = x;
+                    InstallVSPDHandle value2 = (InstallVSPDHandle)Delegate.Remove(InstallVSPDEventHandle, value);
+                    x = Interlocked.CompareExchange(ref installVSPDHandler, value2, InstallVSPDEventHandle);
+                }
+                while ((object)x != (object)InstallVSPDEventHandle);
+            }
+        }
+        private CreatePairHnadle createPairHandler;
+        public event CreatePairHnadle CreatePairEvent
+        {
+            add
+            {
+                CreatePairHnadle CreatePairEventHandle;
+                CreatePairHnadle x = createPairHandler;
+                do
+                {
+                    CreatePairEventHandle = x;
+                    CreatePairHnadle value2 = (CreatePairHnadle)Delegate.Combine(CreatePairEventHandle, value);
+                    x = Interlocked.CompareExchange(ref createPairHandler, value2, CreatePairEventHandle);
+                }
+                while ((object)x != (object)CreatePairEventHandle);
+            }
+            remove
+            {
+                CreatePairHnadle CreatePairEventHandle;
+                CreatePairHnadle x = createPairHandler;
+                do
+                {
+                    CreatePairEventHandle = x;
+                    CreatePairHnadle value2 = (CreatePairHnadle)Delegate.Remove(CreatePairEventHandle, value);
+                    x = Interlocked.CompareExchange(ref createPairHandler, value2, CreatePairEventHandle);
+                }
+                while ((object)x != (object)CreatePairEventHandle);
+            }
+        }
+
+        #endregion
+
+        #region Func
+
+        /// <summary>
+        /// 查找安装的程序
+        /// </summary>
+        /// <param name="PasswordBuff">安装的DisplayName必须包含的字符串</param>
+        /// <param name="NotContant">DisplayName同时包含该字符串时Result置为true，否则启动登记的程序</param>
+        /// <returns></returns>
+        private bool SearchInstallKey(string PasswordBuff, string NotContant, ref bool Result)
+        {
+            // Only the first uninstall entry whose DisplayName contains PasswordBuff is used, and
+            // finding it returns true. Result is set only when that name also contains NotContant.
+            // Otherwise the program registered in that entry is started, and the method still
+            // returns true.
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+            string[] keyNames = key.GetSubKeyNames();
+            for (int i = 0; i < keyNames.Length; i++)
+            {
+                RegistryKey subKey = key.OpenSubKey(keyNames[i]);
+                object displayName = subKey.GetValue("DisplayName");
+
+                // Entries without a DisplayName are skipped.
+                if (displayName == null) continue;
+                if (!displayName.ToString().ToLower().Contains(PasswordBuff.ToLower()))
+                {
+                    subKey.Close();
+                    continue;
+                }
+                if (displayName.ToString().ToLower().Contains(NotContant.ToLower()))
+                {
+                    Result = true;
+                }
+                else
+                {
+                    object programPath = subKey.GetValue("PLACEHOLDER_VALUE_NAME");
+                    if (programPath != null)
+                    {
+                        Process process = new Process();
+                        process.StartInfo.FileName = programPath.ToString();
+                        process.Start();
+                    }
+                }
+                subKey.Close();
+                return true;
+            }
+            key.Close();
+
+            // The default registry view is searched first. On a 64-bit OS the 64-bit view is
+            // searched as well, so an install registered only there is still found.
+            if (!Environment.Is64BitOperatingSystem) return false;
+
+            RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+            key = baseKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+            keyNames = key.GetSubKeyNames();
+            for (int i = 0; i < keyNames.Length; i++)
+            {
+                RegistryKey subKey = key.OpenSubKey(keyNames[i]);
+                object displayName = subKey.GetValue("DisplayName");
+
+                if (displayName == null) continue;
+                if (!displayName.ToString().ToLower().Contains(PasswordBuff.ToLower()))
+                {
+                    subKey.Close();
+                    continue;
+                }
+                if (displayName.ToString().ToLower().Contains(NotContant.ToLower()))
+                {
+                    Result = true;
+                }
+                else
+                {
+                    object programPath = subKey.GetValue("PLACEHOLDER_VALUE_NAME");
+                    if (programPath != null)
+                    {
+                        Process process = new Process();
+                        process.StartInfo.FileName = programPath.ToString();
+                        process.Start();
+                    }
+                }
+                subKey.Close();
+                return true;
+            }
+            baseKey.Close();
+            key.Close();
+
+            return false;
+        }
+
+        public void InstallVSPD(string exePath)
+        {
+            try
+            {
+                // The work runs on a pool thread, so the catch here only sees failures in starting
+                // the task. The outcome comes only through InstallVSPDEvent, raised on that
+                // thread.
+                Task.Factory.StartNew(() =>
+                {
+                    bool installed = false;
+                    // If an install is already registered, the handler is told true and the
+                    // installer is not run.
+                    if (SearchInstallKey("\\com0com", @"vsp0com.exe", ref installed))//找到了安装的程序
+                    {
+                        if (installVSPDHandler != null) installVSPDHandler(this, true);
+                        return;
+                    }
+
+                    Process process = new Process();
+                    process.StartInfo.FileName = exePath;
+                    // UseShellExecute is false, so exePath must be a path to an executable, not a
+                    // document or a URL.
+                    process.StartInfo.Arguments = "/diagnose /dbglevel=5";
+                    process.StartInfo.UseShellExecute = false;
+                    process.Start();
+                    process.WaitForExit();//等待安装程序退出
+
+                    // After the installer exits, this polls for dproxy up to 2501 times at 300 ms,
+                    // roughly 12.5 minutes at most. The first time it finds and kills dproxy,
+                    // install counts as successful. If it never appears, the registry decides the
+                    // result.
+                    int CheckTime = 0;
+                    while (CheckTime <= 2500)
+                    {
+                        if (KillDproxyProcess())
+                        {
+                            if (installVSPDHandler != null) installVSPDHandler(this, true);
+                            return;
+                        }
+
+                        Thread.Sleep(300);
+                        CheckTime++;
+                    }
+
+                    bool result = SearchInstallKey("\\com0com", @"vsp0com.exe", ref installed);
+                    if (installVSPDHandler != null) installVSPDHandler(this, result);
+                });
+            }
+            catch (Exception e)
+            {
+                LogHelper.Log.Error("XieZai", e);
+                if (installVSPDHandler != null) installVSPDHandler(this, false);
+            }
+        }
+
+        /// <summary>
+        /// Returns true only if at least one dproxy process was found and killed. Each kill waits 1
+        /// s first. Any exception is logged and gives false.
+        /// </summary>
+        private bool KillDproxyProcess()
+        {
+            try
+            {
+                Process[] _Process = Process.GetProcessesByName("dproxy");
+                if (_Process != null)
+                {
+                    if (_Process.Length > 0)
+                    {
+                        for (int i = 0; i < _Process.Length; i++)
+                        {
+                            Thread.Sleep(1000);
+                            _Process[i].Kill();
+                            _Process[i].Dispose();
+                        }
+                        return true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.Log.Error("GuanBi", ex);
+                return false;
+            }
+            return false;
+        }
+
+        public List<string> GetVirtualPort
+        {
+            get
+            {
+                List<string> virtualPorts = new List<string>();
+                try
+                {
+                    // The registry path depends on the static version. The CNC key is opened for
+                    // writing, and its subkey names are the recorded pair ports. If the key is
+                    // missing or cannot be opened, the result is an empty list.
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\com0com\" + version + @"\CNC", true);
+                    string[] ports = key.GetSubKeyNames();
+                    if (ports.Length > 0) virtualPorts.AddRange(ports);
+                    key.Close();
+                }
+                catch
+                {
+
+                }
+                return virtualPorts;
+            }
+        }
+
+        private static bool SetupPair(object p1, object p2)
+        {
+            bool w = false;
+            RegistryKey key = null;
+            try
+            {
+                // The subkey path is CNC\p1\p2. The value is written whether the key already
+                // existed or had to be created, so calling it twice for one pair just overwrites
+                // it.
+                key = Registry.LocalMachine.OpenSubKey(string.Format(@"Software\com0com\{0}\CNC\{1}\{2}", version, p1, p2), true);
+                if (key == null)
+                {
+                    key = Registry.LocalMachine.CreateSubKey(string.Format(@"Software\com0com\{0}\CNC\{1}\{2}", version, p1, p2));
+                }
+                key.SetValue("portname", p1);
+                key.SetValue("portparameters", p2);
+                key.Close();
+                w = true;
+            }
+            catch (Exception ex)
+            {
+                if (key != null) key.Close();
+                LogHelper.Log.Error("GengXin", ex);
+            }
+            return w;
+        }
+        #region CreatePair
+        public void CreatePair(string Port1, string Port2)
+        {
+            new Task(() =>
+            {
+                try
+                {
+                    // The pair is recorded in the registry only if the driver created it. A
+                    // registry failure turns the reported result into false even though the pair
+                    // exists.
+                    bool succ = CreatePair(new StringBuilder(Port1), new StringBuilder(Port2));
+                    succ = succ ? SetupPair(Port1, Port2) : false;
+                    // The handler is called 500 ms after the pair call, on the task's thread.
+                    Thread.Sleep(500);
+                    if (createPairHandler != null) createPairHandler(this, succ, Port1, Port2);
+                }
+                catch (Exception ex)
+                {
+                    // On an exception, the handler gets empty port names instead of the ones
+                    // requested.
+                    if (createPairHandler != null) createPairHandler(this, false, "", "");
+                    LogHelper.Log.Error("CreatePair", ex);
+                }
+            }).Start();
+        }
+
+        public bool DeleteAll()
+        {
+            return DeleteAllPairs();
+        }
+
+
+
+        /// <summary>
+        /// 删除vspd指定编号的通道
+        /// </summary>
+        /// <param name="Port">被删除的端口名字</param>
+        /// <returns></returns>
+        public bool DeletePair(string Port)
+        {
+            bool succ = VSPDHelper.DeletePair(new StringBuilder(Port));
+            // This sleeps 500 ms before returning, so the calling thread blocks for that time.
+            Thread.Sleep(500);
+            return succ;
+        }
+
+        public vspdInfo QueryBus(string port)
+        {
+            vspdInfo info = new vspdInfo();
+            uint ListSize = 1024;
+
+            // The request block is 264 bytes: the block size at offset 0, command 2 at offset 4,
+            // then the port name in UTF-16 from offset 8. For "COM5" the name takes 8 bytes, so
+            // its two-byte terminator goes at offset 16.
+            IntPtr request = Marshal.AllocHGlobal(264);
+            Marshal.WriteInt32(request, 0, 264);
+            Marshal.WriteInt32(request, 4, 2);
+            byte[] portBytes = Encoding.Unicode.GetBytes(port);
+            Marshal.Copy(portBytes, 0, (IntPtr)(long)(uint)(request.ToInt32() + 8), portBytes.Length);
+            Marshal.WriteInt16(request, 8 + portBytes.Length, 0);
+
+            IntPtr portStruct = Marshal.AllocHGlobal((int)ListSize);
+            // The driver reports through the last Win32 error whether the buffer was too small.
+            // Error 122 makes the loop retry with twice the buffer (1024, 2048, 4096 and so on).
+            // Any other error gives null.
+            while (!QueryBus(request, 264, portStruct, ListSize))
+            {
+                if (Marshal.GetLastWin32Error() != 122L)
+                {
+                    Marshal.FreeHGlobal(portStruct);
+                    return null;
+                }
+                Marshal.FreeHGlobal(portStruct);
+                ListSize *= 2;
+                portStruct = Marshal.AllocHGlobal((int)ListSize);
+            }
+            Marshal.FreeHGlobal(request);
+
+            info.name = port;
+            // The declared fields of PortStatusBlock are used here only to compute byte offsets
+            // into the returned buffer. Each field name stands for whatever the driver puts at
+            // that offset, not for what the name says. Reordering or retyping any field shifts
+            // every later read.
+            int nameOffset = Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Command"));
+            if (nameOffset != 0)
+            {
+                // The value at this offset is an offset of a string relative to the start of the
+                // buffer. Zero means there is no string, and applicationName stays unset.
+                info.applicationName = Marshal.PtrToStringAuto((IntPtr)(long)(uint)(portStruct.ToInt32() + nameOffset));
+            }
+            info.RxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Flags"));
+            info.TxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Status"));
+            info.ConnectedInstance = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Timeout"));
+            info.baudrate = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Modes"));
+
+            int lineControlOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Triplet");
+            info.lineControl = new LineControl();
+            info.lineControl.stopBits = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(ByteTriplet), "ValueA"));
+            info.lineControl.parity = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(ByteTriplet), "ValueB"));
+            info.lineControl.wordLength = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(ByteTriplet), "ValueC"));
+
+            int wiringOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Quad");
+            info.wiring = new Wiring();
+            info.wiring.DTR = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte1"));
+            info.wiring.RTS = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte2"));
+            info.wiring.OUT1 = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte3"));
+            info.wiring.OUT2 = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte4"));
+
+            int handFlowOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Counters");
+            info.handFlow = new HandFlow();
+            info.handFlow.controlHandShake = Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "Limit"));
+            info.handFlow.flowReplace = Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "Threshold"));
+            info.handFlow.XoffLimit = (uint)Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "Low"));
+            info.handFlow.XonLimit = (uint)Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "High"));
+
+            info.state = new State();
+            // Bit 0 of this word means opened, bit 1 strict baud rate and bit 2 break. For
+            // example, 5 means opened and in break, but not strict.
+            uint byMaskBits = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Word"));
+            info.state.Opened = (byMaskBits & 1u) == 1u;
+            info.state.StrictBaudrate = (byMaskBits & 2u) == 2u;
+            info.state.Break = (byMaskBits & 4u) == 4u;
+
+            info.accessList = new List<ProgramAccess>();
+            int entriesOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Entries");
+            // The entry list starts with a 4-byte count. The entries follow packed right after it,
+            // which is why each read below adds 4.
+            int entryCount = Marshal.ReadInt32(portStruct, entriesOffset);
+            // PortEntry takes a 512-byte inline name followed by an int. Entry i therefore starts
+            // at entriesOffset + 4 + i * entrySize. With a size of 516 bytes, entry 2 starts 1032
+            // bytes past the count.
+            int entrySize = Marshal.SizeOf(typeof(PortEntry));
+            for (int listIndex = 0; listIndex < entryCount; listIndex++)
+            {
+                ProgramAccess item = new ProgramAccess();
+                item.AccessState = Marshal.ReadInt32(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "Index") + entrySize * listIndex);
+                // The name is read as a platform-default string from the start of each entry.
+                // SetAccessList writes it there as UTF-16.
+                item.Mask = Marshal.PtrToStringAuto((IntPtr)(long)(uint)(portStruct.ToInt32() + entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "PortName") + entrySize * listIndex));
+                info.accessList.Add(item);
+            }
+
+            Marshal.FreeHGlobal(portStruct);
+            return info;
+        }
+        /// <summary>
+        /// 查询所有总线打开或绑定状态及信息
+        /// </summary>
+        /// <returns></returns>
+        public List<vspdInfo> QueryBus()
+        {
+            List<vspdInfo> list = new List<vspdInfo>();
+            uint ListSize = 1024;
+
+            // The whole-bus query sends an 8-byte header: its size (8) and then command 1, with no
+            // port name.
+            IntPtr QueryBusInfomation = Marshal.AllocHGlobal(8);
+            Marshal.WriteInt32(QueryBusInfomation, 0, 8);
+            Marshal.WriteInt32(QueryBusInfomation, 4, 1);
+
+            IntPtr portStruct = Marshal.AllocHGlobal((int)ListSize);
+            // This uses the same grow-and-retry rule as the single-port query. Error 122 doubles
+            // the buffer, and any other error returns null.
+            while (!QueryBus(QueryBusInfomation, 8, portStruct, ListSize))
+            {
+                if (Marshal.GetLastWin32Error() != 122L)
+                {
+                    Marshal.FreeHGlobal(portStruct);
+                    return null;
+                }
+                Marshal.FreeHGlobal(portStruct);
+                ListSize *= 2;
+                portStruct = Marshal.AllocHGlobal((int)ListSize);
+            }
+            Marshal.FreeHGlobal(QueryBusInfomation);
+
+            IntPtr current = portStruct;
+            // The result is a chain of variable-length records. Each record starts with its own
+            // byte length, and a length of 0 ends the chain. At offset 4 of each record is the
+            // name offset, relative to that record.
+            int Device = Marshal.ReadInt32(current, 0);
+            while (Device != 0)
+            {
+                int nameOffset = Marshal.ReadInt32(current, 4);
+                if (nameOffset != 0)
+                {
+                    string port = Marshal.PtrToStringAuto((IntPtr)(long)(uint)(current.ToInt32() + nameOffset));
+                    // Each port found is queried again on its own. Ports whose query returns null
+                    // are left out, so the list can be shorter than the chain.
+                    vspdInfo vspdInfo = QueryBus(port);
+                    if (vspdInfo != null)
+                    {
+                        list.Add(vspdInfo);
+                    }
+                }
+
+                // The next record lies exactly Device bytes after the current one.
+                current = (IntPtr)(long)(uint)(current.ToInt32() + Device);
+                Device = Marshal.ReadInt32(current, 0);
+            }
+            Marshal.FreeHGlobal(portStruct);
+
+            return list;
+        }
+
+        /// <summary>
+        /// 设置指定端口的访问说明
+        /// </summary>
+        /// <param name="Port">指定端口</param>
+        /// <param name="accessList">权限列表</param>
+        /// <returns>返回是否设置成功</returns>
+        public bool SetAccessList(string Port, List<ProgramAccess> accessList)
+        {
+            // Null or empty arguments return false without calling the driver. An empty list
+            // therefore cannot be sent to clear access.
+            if (Port == null || Port == "" || accessList == null || accessList.Count == 0)
+            {
+                return false;
+            }
+
+            // The buffer holds one PortEntry-sized slot per item, laid out the same way QueryBus
+            // reads them. The UTF-16 mask comes first with a two-byte terminator, and the
+            // AccessState int sits at the Index offset.
+            int vspdProgAccessSize = Marshal.SizeOf(typeof(PortEntry)) * accessList.Count;
+            IntPtr vspdProgAccessList = Marshal.AllocHGlobal(vspdProgAccessSize);
+            for (int i = 0; i < accessList.Count; i++)
+            {
+                Marshal.WriteInt32(vspdProgAccessList, Marshal.OffsetOf(typeof(PortEntry), "Index").ToInt32() + Marshal.SizeOf(typeof(PortEntry)) * i, accessList[i].AccessState);
+                byte[] maskBytes = Encoding.Unicode.GetBytes(accessList[i].Mask);
+                Marshal.Copy(maskBytes, 0, (IntPtr)(long)(uint)((int)vspdProgAccessList + Marshal.SizeOf(typeof(PortEntry)) * i), maskBytes.Length);
+                Marshal.WriteInt16(vspdProgAccessList, Marshal.SizeOf(typeof(PortEntry)) * i + maskBytes.Length, 0);
+            }
+
+            return SetAccessList(new StringBuilder(Port), vspdProgAccessList, vspdProgAccessSize);
+        }
+
+        /// <summary>
+        /// 设置虚拟端口Break状态
+        /// </summary>
+        /// <param name="Port">端口名称</param>
+        /// <param name="bBreak">Break状态</param>
+        /// <returns>返回设置是否成功</returns>
+        public bool SetBreak(string Port, bool bBreak)
+        {
+            return SetBreak(new StringBuilder(Port), bBreak);
+        }
+
+        /// <summary>
+        /// 设置指定端口的波特率是不是严格按照程序设置的波特率
+        /// </summary>
+        /// <param name="Port">端口名称</param>
+        /// <param name="SetStrictBaudrate">true: 严格遵循 false: 普通模式</param>
+        /// <returns>返回设置是否成功</returns>
+        public bool SetStrictBaudrate(string Port, bool SetStrictBaudrate)
+        {
+            return VSPDHelper.SetStrictBaudrate(new StringBuilder(Port), SetStrictBaudrate);
+        }
+
+        /// <summary>
+        /// 为指定端口配置引脚布线
+        /// </summary>
+        /// <param name="Port">端口名称</param>
+        /// <param name="wr">布线引脚</param>
+        /// <returns>返回是否设置成功</returns>
+        public bool SetWiring(string Port, Wiring wr)
+        {
+            if (Port == null || Port == "")
+            {
+                return false;
+            }
+            if (wr == null)
+            {
+                return false;
+            }
+            // Byte1 to Byte4 hold DTR, RTS, OUT1 and OUT2, the same mapping QueryBus uses to read
+            // wiring back. The order of the writes does not matter.
+            int wrStructSize = Marshal.SizeOf(typeof(ByteQuad));
+            IntPtr ptr = Marshal.AllocHGlobal(wrStructSize);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte2").ToInt32(), wr.RTS);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte1").ToInt32(), wr.DTR);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte4").ToInt32(), wr.OUT2);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte3").ToInt32(), wr.OUT1);
+            return SetWiring(new StringBuilder(Port), ptr, wrStructSize);
+        }
+        #endregion
+
+        #endregion
+    }
+}

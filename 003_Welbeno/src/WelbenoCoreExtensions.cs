@@ -1,0 +1,292 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Drawing;
+using LogFileHelper;
+
+namespace Welbeno
+{
+    public static class WelbenoCoreExtensions
+    {
+        /// <summary>
+        /// StringDouble
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <param name="_default"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static double ToDouble(this object obj, double _default = double.MinValue)
+        {
+            // A null object and text that does not parse both return _default, which is
+            // double.MinValue unless the caller passes one.
+            if (null == obj) return _default;
+            double v;
+            // Parsing uses the current culture, so "1,5" and "1.5" can give different results on
+            // different machines.
+            if (double.TryParse(obj.ToString(), out v)) return v;
+            else v = _default;
+            return v;
+        }
+
+
+        /// <summary>
+        /// Stringdecimal
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static decimal ToDecimal(this object obj, decimal _default = 0)
+        {
+            if (null == obj) return _default;
+            decimal v;
+            if (decimal.TryParse(obj.ToString(), out v)) return v;
+            else v = _default;
+            return v;
+        }
+
+        /// <summary>
+        /// Stringint
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static int ToInt(this object obj, int _default = 0)
+        {
+            if (null == obj) return _default;
+            int r;
+            // Values outside the int range, like "3000000000", fail TryParse and return _default,
+            // the same as non-numeric text.
+            if (int.TryParse(obj.ToString(), out r)) return r;
+            else r = _default;
+            return r;
+        }
+
+
+        /// <summary>
+        /// Stringstring
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ToStringNew(this object obj)
+        {
+            if (null == obj) return "";
+            return obj.ToString();
+        }
+
+
+        /// <summary>
+        /// StringyyyyMMdd
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ToDateFormat(this DateTime dt)
+        {
+            return dt.ToString("yyyyMMdd");
+        }
+
+        /// <summary>
+        /// StringyyyyMMdd HH:mm:ss
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ToDateTimeFormat(this DateTime dt)
+        {
+            return dt.ToString("yyyyMMdd HH:mm:ss");
+        }
+
+        /// <summary>
+        /// DateTime00000
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static DateTime GetStartTime(this DateTime dt)
+        {
+            return new DateTime(dt.Year, dt.Month, dt.Day, 0, 0, 0);
+        }
+
+        /// <summary>
+        /// DateTime235959
+        /// </summary>
+        /// <param name="dt"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static DateTime GetEndTime(this DateTime dt)
+        {
+            // The result has no milliseconds, so a time like 23:59:59.500 on the same day is later
+            // than this end.
+            return new DateTime(dt.Year, dt.Month, dt.Day, 23, 59, 59);
+        }
+
+
+        /// <summary>
+        /// Stringip
+        /// </summary>
+        /// <param name="str"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool CheckIPValidate(this string str)
+        {
+            if (string.IsNullOrWhiteSpace(str)) { return false; }
+
+            // Empty pieces are dropped before the count check, so "1..2.3.4" splits to four parts
+            // and passes; the four-part count is the only shape rule.
+            String[] strs = str.Split(new String[] { @"." }, StringSplitOptions.RemoveEmptyEntries);
+            if (4 != strs.Length) { return false; }
+
+            // ToInt maps a non-numeric part to 0, so the first octet rejects it via "<= 0", while
+            // a non-numeric later octet is read as 0 and passes.
+            int one = ToInt(strs[0], 0);
+            if (one > 255 || one <= 0) { return false; }
+            int two = ToInt(strs[1], 0);
+            if (two > 255 || two < 0) { return false; }
+            int thr = ToInt(strs[2], 0);
+            if (thr > 255 || thr < 0) { return false; }
+            int four = ToInt(strs[3], 0);
+            if (four > 255 || four < 0) { return false; }
+
+            return true;
+        }
+
+
+        /// <summary>
+        /// bytestring
+        /// </summary>
+        /// <param name="bsArray"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string ByteToString(this byte[] bsArray)
+        {
+            byte[] bt;
+            string str = "";
+            bt = bsArray;
+            for (int i = 0; i < bt.Length; i++)
+            {
+                byte b = bt[i];
+                // The separator goes before every byte except the first, so { 0x0A, 0xFF } gives
+                // "0A|FF"; a null array throws at the Length read.
+                if (string.IsNullOrWhiteSpace(str)) { str = ""; }
+                else
+                {
+                    str += "|";
+                }
+                str += b.ToString("X2");
+            }
+            return str;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static byte[] StructToBytes(this object structObj)
+        {
+            int intSize;
+            IntPtr intPtr = IntPtr.Zero;
+            // SizeOf throws for a reference type without a defined layout, so the caller must pass
+            // a struct or formatted class.
+            intSize = Marshal.SizeOf(structObj);
+            intPtr = Marshal.AllocHGlobal(intSize);
+            try
+            {
+                // false means no earlier contents are freed before writing, which fits because the
+                // block was just allocated.
+                Marshal.StructureToPtr(structObj, intPtr, false);
+                byte[] bt = new byte[intSize];
+                Marshal.Copy(intPtr, bt, 0, intSize);
+                return bt;
+            }
+            finally
+            {
+                // The unmanaged block is freed on both the success path and the exception path;
+                // the managed copy in bt stays valid after.
+                Marshal.FreeHGlobal(intPtr);
+            }
+        }
+
+        /// <param name="bytes">bytes</param>
+        /// <param name="strcutType">structType</param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static object BytesToStruct(this byte[] bytes, System.Type strcutType)
+        {
+            int intSize;
+            IntPtr intPtr = IntPtr.Zero;
+            intSize = Marshal.SizeOf(strcutType);
+            intPtr = Marshal.AllocHGlobal(intSize);
+            try
+            {
+                // bytes must hold at least SizeOf(strcutType) bytes or Copy throws; any extra
+                // bytes are ignored.
+                Marshal.Copy(bytes, 0, intPtr, intSize);
+                return Marshal.PtrToStructure(intPtr, strcutType);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(intPtr);
+            }
+        }
+
+
+        /// <summary>
+        /// StringcolorRGB
+        /// </summary>
+        /// <param name="_str"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Color? ToColor(this string _str)
+        {
+            if (string.IsNullOrWhiteSpace(_str)) return null;
+            // Comma, semicolon and pipe can be mixed, so "255;0|128" gives three parts.
+            string[] ss = _str.Split(new string[] { @",", ";", @"|" }, StringSplitOptions.RemoveEmptyEntries);
+            if (3 != ss.Length) return null;
+            int[] values = new int[3];
+            for (int i = 0; i < ss.Length; i++)
+                values[i] = (byte)(ss[i].ToInt(0));
+            return Color.FromArgb(values[0], values[1], values[2]);
+        }
+
+
+        /// <summary>
+        /// stringpoint (x,y)
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Point ToPoint(this string value)
+        {
+            Point p = Point.Empty;
+            // A null value throws here; any part count other than 2 returns Point.Empty, and
+            // non-numeric parts become 0.
+            string[] a = value.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            if (2 == a.Length)
+            {
+                p.X = ToInt(a[0], 0);
+                p.Y = ToInt(a[1], 0);
+            }
+            return p;
+        }
+
+        /// <summary>
+        /// stringrectangle (x,y,width,height)
+        /// </summary>
+        /// <param name="value"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static Rectangle ToRectangle(this string value)
+        {
+            Rectangle r = Rectangle.Empty;
+            // Any part count other than 4 returns Rectangle.Empty; negative width or height is
+            // stored as given.
+            string[] a = value.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries);
+            if (4 == a.Length)
+            {
+                r.X = ToInt(a[0], 0);
+                r.Y = ToInt(a[1], 0);
+                r.Width = ToInt(a[2], 0);
+                r.Height = ToInt(a[3], 0);
+            }
+            return r;
+        }
+    }
+}
