@@ -2,7 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 using System.Drawing;
-using LogFileHelper;
+using System.Globalization;
 
 namespace Welbeno
 {
@@ -84,6 +84,18 @@ namespace Welbeno
         public static string ToDateFormat(this DateTime dt)
         {
             return dt.ToString("yyyyMMdd");
+        }
+
+        /// <summary>
+        /// StringDateTime：解析 yyyyMMdd_HH 的小时戳（如 20240303_14），其他文本抛出异常。
+        /// Parses an hour stamp yyyyMMdd_HH (e.g. 20240303_14); any other text throws.
+        /// </summary>
+        /// <param name="str"></param>
+        /// <returns></returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static DateTime ToDateTime(this string str)
+        {
+            return DateTime.ParseExact(str, "yyyyMMdd_HH", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

@@ -4,7 +4,6 @@ using GlobalParams;
 using System.Text.RegularExpressions;
 using System.Management;
 using System.IO;
-using IWshRuntimeLibrary;
 using System.Windows.Forms;
 
 namespace CommonHelper.SingleClass

@@ -29,6 +29,9 @@ namespace InspireScanCode
             // showmsg on the UI thread. Turning off the cross-thread check lets these accesses
             // happen without marshalling.
             CheckForIllegalCrossThreadCalls = false;
+            // The window is created here, on the UI thread, so that the polling thread's Handle
+            // read never creates it on a thread that runs no message loop.
+            this.CreateHandle();
             Thread taskThread = new Thread(() =>
             {
                 int timeSleep = 1000;

@@ -1,0 +1,267 @@
+/*
+ * Stand-in for Windows' user32.dll (libuser32.so), over the X display that Mono's Windows Forms
+ * uses, where a window handle is an X window id. Only the functions that the project calls.
+ * Messages: WM_COPYDATA to a window that no procedure in this process hooks prints one line on
+ * standard output; a window hooked through SetWindowLongA gets its messages through its procedure.
+ * Keys: keybd_event keeps each key's state, which GetKeyState returns.
+ */
+#include <X11/Xlib.h>
+#include <X11/Xutil.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+typedef struct { int x, y; } POINT;
+typedef struct { int left, top, right, bottom; } RECT;
+typedef struct { intptr_t dwData; int cbData; const char *lpData; } COPYDATASTRUCT;
+typedef int (*WNDPROC)(uintptr_t hwnd, int msg, int wParam, intptr_t lParam);
+
+#define WM_GETTEXT 0x000D
+#define WM_GETTEXTLENGTH 0x000E
+#define WM_COPYDATA 0x004A
+#define TB_GETBUTTONSIZE 1082
+#define GWL_WNDPROC (-4)
+#define MAX_PROCS 256
+#define MAX_HOOKS 256
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+static Display *dpy;
+static int x_failed;
+static XErrorHandler other_handler;
+
+/* Errors on this library's own display are noted; others go to the handler that was there. */
+static int on_error(Display *d, XErrorEvent *e)
+{
+    if (d == dpy) { x_failed = 1; return 0; }
+    return other_handler ? other_handler(d, e) : 0;
+}
+
+static Display *display(void)
+{
+    XErrorHandler h;
+    if (!dpy) dpy = XOpenDisplay(NULL);
+    h = XSetErrorHandler(on_error);
+    if (h != on_error) other_handler = h;
+    x_failed = 0;
+    return dpy;
+}
+
+/* ---- windows ---- */
+
+void *WindowFromPoint(POINT pt)
+{
+    Window root, w, child;
+    int x, y;
+    pthread_mutex_lock(&lock);
+    if (!display()) { pthread_mutex_unlock(&lock); return 0; }
+    root = w = DefaultRootWindow(dpy);
+    while (XTranslateCoordinates(dpy, root, w, pt.x, pt.y, &x, &y, &child) && child) w = child;
+    pthread_mutex_unlock(&lock);
+    return (void *)w;
+}
+
+void *GetParent(uintptr_t hwnd)
+{
+    Window root = 0, parent = 0, *children = NULL;
+    unsigned int n;
+    pthread_mutex_lock(&lock);
+    if (display() && XQueryTree(dpy, hwnd, &root, &parent, &children, &n) && !x_failed) {
+        if (children) XFree(children);
+        if (parent == root) parent = 0;
+    } else parent = 0;
+    pthread_mutex_unlock(&lock);
+    return (void *)parent;
+}
+
+int GetWindowRect(uintptr_t hwnd, RECT *rect)
+{
+    XWindowAttributes a;
+    Window child;
+    int x, y, ok = 0;
+    pthread_mutex_lock(&lock);
+    if (display() && XGetWindowAttributes(dpy, hwnd, &a) && !x_failed
+        && XTranslateCoordinates(dpy, hwnd, a.root, 0, 0, &x, &y, &child) && !x_failed) {
+        rect->left = x; rect->top = y; rect->right = x + a.width; rect->bottom = y + a.height;
+        ok = 1;
+    }
+    pthread_mutex_unlock(&lock);
+    return ok;
+}
+
+static int copy_out(const char *s, char *buf, int max)
+{
+    int n = (int)strlen(s);
+    if (max <= 0) return 0;
+    if (n > max - 1) n = max - 1;
+    memcpy(buf, s, n);
+    buf[n] = 0;
+    return n;
+}
+
+int GetClassName(uintptr_t hwnd, char *buf, int max)
+{
+    XClassHint hint = { NULL, NULL };
+    int n;
+    pthread_mutex_lock(&lock);
+    if (!display() || !XGetClassHint(dpy, hwnd, &hint) || x_failed) hint.res_class = NULL;
+    n = copy_out(hint.res_class ? hint.res_class : "", buf, max);
+    if (hint.res_name) XFree(hint.res_name);
+    if (hint.res_class) XFree(hint.res_class);
+    pthread_mutex_unlock(&lock);
+    return n;
+}
+
+/* WM_NAME in UTF-8, to be freed; "" where the window has none. */
+static char *window_name(uintptr_t hwnd)
+{
+    XTextProperty prop;
+    char **list = NULL, *s;
+    int count = 0;
+    pthread_mutex_lock(&lock);
+    if (display() && XGetWMName(dpy, hwnd, &prop) && !x_failed) {
+        Xutf8TextPropertyToTextList(dpy, &prop, &list, &count);
+        XFree(prop.value);
+    }
+    s = strdup(count > 0 && list ? list[0] : "");
+    if (list) XFreeStringList(list);
+    pthread_mutex_unlock(&lock);
+    return s;
+}
+
+int GetWindowText(uintptr_t hwnd, char *buf, int max)
+{
+    char *s = window_name(hwnd);
+    int n = copy_out(s, buf, max);
+    free(s);
+    return n;
+}
+
+/* ---- window procedures: a number per procedure, 1 being the default one ---- */
+
+static WNDPROC procs[MAX_PROCS];
+static int proc_count = 2;
+static struct { uintptr_t hwnd; int proc; } hooks[MAX_HOOKS];
+
+static int default_proc(uintptr_t hwnd, int msg, int wParam, intptr_t lParam)
+{
+    return 0;
+}
+
+static int hooked_proc(uintptr_t hwnd)
+{
+    int i;
+    for (i = 0; i < MAX_HOOKS; i++)
+        if (hooks[i].hwnd == hwnd && hooks[i].proc > 1) return hooks[i].proc;
+    return 0;
+}
+
+int SetWindowLongA(uintptr_t hwnd, int index, intptr_t value)
+{
+    int i, slot = -1, prev = 1, id;
+    if (index != GWL_WNDPROC) return 0;
+    pthread_mutex_lock(&lock);
+    procs[1] = default_proc;
+    for (i = 0; i < MAX_HOOKS; i++) {
+        if (hooks[i].hwnd == hwnd) { slot = i; prev = hooks[i].proc; break; }
+        if (slot < 0 && hooks[i].hwnd == 0) slot = i;
+    }
+    if ((uint32_t)value < MAX_PROCS) id = (int)(uint32_t)value;   /* a number handed out before */
+    else if (proc_count < MAX_PROCS) { id = proc_count++; procs[id] = (WNDPROC)value; }
+    else id = 0;
+    if (slot < 0 || id <= 0 || id >= proc_count) { pthread_mutex_unlock(&lock); return 0; }
+    hooks[slot].hwnd = hwnd;
+    hooks[slot].proc = id;
+    pthread_mutex_unlock(&lock);
+    return prev;
+}
+
+int CallWindowProc(int proc, uintptr_t hwnd, int msg, int wParam, intptr_t lParam)
+{
+    if (proc <= 0 || proc >= proc_count || !procs[proc]) return 0;
+    return procs[proc](hwnd, msg, wParam, lParam);
+}
+
+int ChangeWindowMessageFilter(unsigned int msg, int flags)
+{
+    return 1;
+}
+
+intptr_t SendMessage(uintptr_t hwnd, unsigned int msg, uintptr_t wParam, intptr_t lParam)
+{
+    int proc = hooked_proc(hwnd);
+    char *s;
+    intptr_t r = 0;
+    if (proc) return procs[proc](hwnd, (int)msg, (int)wParam, lParam);
+    switch (msg) {
+    case WM_COPYDATA: {
+        const COPYDATASTRUCT *data = (const COPYDATASTRUCT *)lParam;
+        printf("WM_COPYDATA %lu %d %s\n", (unsigned long)hwnd, (int)wParam,
+               data && data->lpData ? data->lpData : "");
+        fflush(stdout);
+        return 1;
+    }
+    case WM_GETTEXTLENGTH:
+        s = window_name(hwnd);
+        r = (intptr_t)strlen(s);
+        free(s);
+        return r;
+    case WM_GETTEXT:
+        s = window_name(hwnd);
+        r = copy_out(s, (char *)lParam, (int)wParam);
+        free(s);
+        return r;
+    case TB_GETBUTTONSIZE: {
+        RECT rc;
+        if (!GetWindowRect(hwnd, &rc)) return 0;
+        return (intptr_t)(((rc.bottom - rc.top) & 0xFFFF) << 16 | ((rc.right - rc.left) & 0xFFFF));
+    }
+    }
+    return 0;
+}
+
+/* ---- device contexts: a libgdiplus graphics over the window's X drawable ---- */
+
+extern int GdipCreateFromXDrawable_linux(Drawable d, Display *dpy, void **graphics);
+extern int GdipDeleteGraphics(void *graphics);
+
+void *GetDC(uintptr_t hwnd)
+{
+    void *g = NULL;
+    pthread_mutex_lock(&lock);
+    if (display() && GdipCreateFromXDrawable_linux(hwnd ? hwnd : DefaultRootWindow(dpy), dpy, &g) != 0)
+        g = NULL;
+    pthread_mutex_unlock(&lock);
+    return g;
+}
+
+int ReleaseDC(uintptr_t hwnd, void *hdc)
+{
+    if (!hdc) return 0;
+    pthread_mutex_lock(&lock);
+    GdipDeleteGraphics(hdc);
+    XFlush(dpy);
+    pthread_mutex_unlock(&lock);
+    return 1;
+}
+
+/* ---- keys ---- */
+
+static short key_state[256];
+
+int keybd_event(unsigned char vk, unsigned char scan, int flags, intptr_t extra)
+{
+    pthread_mutex_lock(&lock);
+    if (flags & 2) key_state[vk] &= ~(short)0x8000;
+    else key_state[vk] = (short)((key_state[vk] | 0x8000) ^ 1);
+    pthread_mutex_unlock(&lock);
+    printf("keybd_event %d %s\n", vk, (flags & 2) ? "up" : "down");
+    fflush(stdout);
+    return 1;
+}
+
+short GetKeyState(int vk)
+{
+    return key_state[vk & 0xFF];
+}
