@@ -221,27 +221,62 @@ intptr_t SendMessage(uintptr_t hwnd, unsigned int msg, uintptr_t wParam, intptr_
     return 0;
 }
 
-/* ---- device contexts: a libgdiplus graphics over the window's X drawable ---- */
+/* ---- device contexts: a libgdiplus graphics over the window's X drawable ----
+ * The screen's (hwnd 0) is over a copy of the screen, put back over every window on ReleaseDC, as
+ * drawing on the root window itself would be clipped by the windows on it. */
 
 extern int GdipCreateFromXDrawable_linux(Drawable d, Display *dpy, void **graphics);
 extern int GdipDeleteGraphics(void *graphics);
 
+#define MAX_SCREEN_DCS 8
+static struct { void *hdc; Pixmap copy; GC gc; unsigned int width, height; } screen_dcs[MAX_SCREEN_DCS];
+
 void *GetDC(uintptr_t hwnd)
 {
     void *g = NULL;
+    int i;
     pthread_mutex_lock(&lock);
-    if (display() && GdipCreateFromXDrawable_linux(hwnd ? hwnd : DefaultRootWindow(dpy), dpy, &g) != 0)
-        g = NULL;
+    if (display() && hwnd) {
+        if (GdipCreateFromXDrawable_linux(hwnd, dpy, &g) != 0) g = NULL;
+    } else if (dpy) {
+        Window root = DefaultRootWindow(dpy);
+        XWindowAttributes a;
+        XGCValues values;
+        for (i = 0; i < MAX_SCREEN_DCS && screen_dcs[i].hdc; i++);
+        if (i < MAX_SCREEN_DCS && XGetWindowAttributes(dpy, root, &a)) {
+            values.subwindow_mode = IncludeInferiors;
+            screen_dcs[i].gc = XCreateGC(dpy, root, GCSubwindowMode, &values);
+            screen_dcs[i].copy = XCreatePixmap(dpy, root, a.width, a.height, a.depth);
+            screen_dcs[i].width = a.width;
+            screen_dcs[i].height = a.height;
+            XCopyArea(dpy, root, screen_dcs[i].copy, screen_dcs[i].gc, 0, 0, a.width, a.height, 0, 0);
+            if (GdipCreateFromXDrawable_linux(screen_dcs[i].copy, dpy, &g) == 0) screen_dcs[i].hdc = g;
+            else {
+                g = NULL;
+                XFreePixmap(dpy, screen_dcs[i].copy);
+                XFreeGC(dpy, screen_dcs[i].gc);
+            }
+        }
+    }
     pthread_mutex_unlock(&lock);
     return g;
 }
 
 int ReleaseDC(uintptr_t hwnd, void *hdc)
 {
+    int i;
     if (!hdc) return 0;
     pthread_mutex_lock(&lock);
     GdipDeleteGraphics(hdc);
-    XFlush(dpy);
+    for (i = 0; i < MAX_SCREEN_DCS; i++) {
+        if (screen_dcs[i].hdc != hdc) continue;
+        XCopyArea(dpy, screen_dcs[i].copy, DefaultRootWindow(dpy), screen_dcs[i].gc, 0, 0,
+                  screen_dcs[i].width, screen_dcs[i].height, 0, 0);
+        XFreePixmap(dpy, screen_dcs[i].copy);
+        XFreeGC(dpy, screen_dcs[i].gc);
+        screen_dcs[i].hdc = NULL;
+    }
+    XSync(dpy, False);
     pthread_mutex_unlock(&lock);
     return 1;
 }

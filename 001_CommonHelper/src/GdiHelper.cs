@@ -145,6 +145,7 @@ namespace CommonHelper
         /// <param name="handle"></param>
         public static void DrawRegion(Rectangle rct, IntPtr handle)
         {
+            DrawRegion(CreateRectangleRegion(rct, 3), handle);
         }
 
         /// <summary>

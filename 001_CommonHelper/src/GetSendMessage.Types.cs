@@ -8,7 +8,7 @@ namespace CommonHelper
         /// 窗口过程
         /// Window procedure.
         /// </summary>
-        private delegate int NewProc(IntPtr hWnd, int msg, int wParam, int lParam);
+        private delegate int NewProc(IntPtr hWnd, int msg, int wParam, IntPtr lParam);
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace CommonHelper
         [DllImport("user32.dll")]
         private static extern int SetWindowLongA(IntPtr hWnd, int nIndex, int newVal);
         [DllImport("user32.dll")]
-        private static extern int CallWindowProc(int wndProc, IntPtr hWnd, int msg, int wParam, int lParam);
+        private static extern int CallWindowProc(int wndProc, IntPtr hWnd, int msg, int wParam, IntPtr lParam);
         [DllImport("user32.dll")]
         private static extern IntPtr SendMessage(IntPtr hWnd, int Msg, int wParam, ref CopyDataStruct lParam);
 
@@ -72,12 +72,12 @@ namespace CommonHelper
         /// </summary>
         public event Action<GetMessageEventArgs> GetMessage;
 
-        private int NewWndProc(IntPtr hWnd, int msg, int wParam, int lParam)
+        private int NewWndProc(IntPtr hWnd, int msg, int wParam, IntPtr lParam)
         {
             if (WinAPI.WmCopyData == msg)
             {
                 // The string is marshalled as ANSI, matching how the sender packs it.
-                CopyDataStruct temp = (CopyDataStruct)Marshal.PtrToStructure((IntPtr)lParam, typeof(CopyDataStruct));
+                CopyDataStruct temp = (CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(CopyDataStruct));
                 if (GetMessage != null)
                     GetMessage(new GetMessageEventArgs(wParam, temp.DataVal));
             }

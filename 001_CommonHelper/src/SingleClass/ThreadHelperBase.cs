@@ -95,11 +95,11 @@ namespace CommonHelper.SingleClass
         {
         }
 
-        private int threadIndex;
+        private int threadIndex = -1;
         /// <summary>
         /// 调用私有线程池-线程激活标识list
         /// </summary>
-        protected List<bool> isStartLst;
+        protected List<bool> isStartLst = new List<bool>();
         /// <summary>
         /// StartTop isStart方式 线程Stop标识
         /// </summary>

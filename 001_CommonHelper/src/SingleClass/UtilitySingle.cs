@@ -112,7 +112,7 @@ namespace CommonHelper.SingleClass
             for (int i = 0; i < files.Length; i++)
             {
                 // Keeps only the last path segment, the folder name, for matching.
-                revisonstr = files[i].Substring(files[i].LastIndexOf('\\') + 1);
+                revisonstr = files[i].Substring(files[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 if (Regex.IsMatch(revisonstr, SR.SR_0051_Config_VersionReg))
                 {
                     _list.Add(revisonstr);
@@ -130,7 +130,7 @@ namespace CommonHelper.SingleClass
         public static bool GetStartExe(ref  string filePathWelbenoChajian, string str)
         {
             bool _isShortCut = false;
-            string[] paths = Directory.GetFiles(str, "SEARCH_PATTERN");
+            string[] paths = Directory.GetFiles(str, "*.exe");
             for (int i = 0; i < paths.Length; i++)
             {
                 string path = paths[i];
