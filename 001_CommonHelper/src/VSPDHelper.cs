@@ -24,7 +24,7 @@ namespace CommonHelper
 
 
         #region VSPD DLL
-        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool CreatePair([MarshalAs(UnmanagedType.AsAny)] [In] object p1, [MarshalAs(UnmanagedType.AsAny)] [In] object p2);
+        [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool CreatePair(StringBuilder p1, StringBuilder p2);
         [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool DeletePair(StringBuilder DevicePath);
         [DllImport("vspdctl.dll", EntryPoint = "DeleteAll", SetLastError = true)] private static extern bool DeleteAllPairs();
         [DllImport("vspdctl.dll", SetLastError = true, CharSet = CharSet.Ansi)] private static extern bool SetStrictBaudrate(StringBuilder Device, bool bSetStrictBaudrate);
@@ -40,7 +40,6 @@ namespace CommonHelper
         private class PortEntryList
         {
             public uint Count;
-            [MarshalAs(UnmanagedType.AsAny)]
             public PortEntry[] Items;
 
             public PortEntryList()
@@ -510,7 +509,7 @@ namespace CommonHelper
             Marshal.WriteInt32(request, 0, 264);
             Marshal.WriteInt32(request, 4, 2);
             byte[] portBytes = Encoding.Unicode.GetBytes(port);
-            Marshal.Copy(portBytes, 0, (IntPtr)(long)(uint)(request.ToInt32() + 8), portBytes.Length);
+            Marshal.Copy(portBytes, 0, IntPtr.Add(request, 8), portBytes.Length);
             Marshal.WriteInt16(request, 8 + portBytes.Length, 0);
 
             IntPtr portStruct = Marshal.AllocHGlobal((int)ListSize);
@@ -540,7 +539,7 @@ namespace CommonHelper
             {
                 // The value at this offset is an offset of a string relative to the start of the
                 // buffer. Zero means there is no string, and applicationName stays unset.
-                info.applicationName = Marshal.PtrToStringAuto((IntPtr)(long)(uint)(portStruct.ToInt32() + nameOffset));
+                info.applicationName = Marshal.PtrToStringAuto(IntPtr.Add(portStruct, nameOffset));
             }
             info.RxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Flags"));
             info.TxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Status"));
@@ -590,7 +589,7 @@ namespace CommonHelper
                 item.AccessState = Marshal.ReadInt32(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "Index") + entrySize * listIndex);
                 // The name is read as a platform-default string from the start of each entry.
                 // SetAccessList writes it there as UTF-16.
-                item.Mask = Marshal.PtrToStringAuto((IntPtr)(long)(uint)(portStruct.ToInt32() + entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "PortName") + entrySize * listIndex));
+                item.Mask = Marshal.PtrToStringAuto(IntPtr.Add(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "PortName") + entrySize * listIndex));
                 info.accessList.Add(item);
             }
 
@@ -638,7 +637,7 @@ namespace CommonHelper
                 int nameOffset = Marshal.ReadInt32(current, 4);
                 if (nameOffset != 0)
                 {
-                    string port = Marshal.PtrToStringAuto((IntPtr)(long)(uint)(current.ToInt32() + nameOffset));
+                    string port = Marshal.PtrToStringAuto(IntPtr.Add(current, nameOffset));
                     // Each port found is queried again on its own. Ports whose query returns null
                     // are left out, so the list can be shorter than the chain.
                     vspdInfo vspdInfo = QueryBus(port);
@@ -649,7 +648,7 @@ namespace CommonHelper
                 }
 
                 // The next record lies exactly Device bytes after the current one.
-                current = (IntPtr)(long)(uint)(current.ToInt32() + Device);
+                current = IntPtr.Add(current, Device);
                 Device = Marshal.ReadInt32(current, 0);
             }
             Marshal.FreeHGlobal(portStruct);
@@ -681,7 +680,7 @@ namespace CommonHelper
             {
                 Marshal.WriteInt32(vspdProgAccessList, Marshal.OffsetOf(typeof(PortEntry), "Index").ToInt32() + Marshal.SizeOf(typeof(PortEntry)) * i, accessList[i].AccessState);
                 byte[] maskBytes = Encoding.Unicode.GetBytes(accessList[i].Mask);
-                Marshal.Copy(maskBytes, 0, (IntPtr)(long)(uint)((int)vspdProgAccessList + Marshal.SizeOf(typeof(PortEntry)) * i), maskBytes.Length);
+                Marshal.Copy(maskBytes, 0, IntPtr.Add(vspdProgAccessList, Marshal.SizeOf(typeof(PortEntry)) * i), maskBytes.Length);
                 Marshal.WriteInt16(vspdProgAccessList, Marshal.SizeOf(typeof(PortEntry)) * i + maskBytes.Length, 0);
             }
 
