@@ -193,7 +193,7 @@ intptr_t SendMessage(uintptr_t hwnd, unsigned int msg, uintptr_t wParam, intptr_
     int proc = hooked_proc(hwnd);
     char *s;
     intptr_t r = 0;
-    if (proc) return procs[proc](hwnd, (int)msg, (int)wParam, lParam);
+    if (proc) return CallWindowProc(proc, hwnd, (int)msg, (int)wParam, lParam);
     switch (msg) {
     case WM_COPYDATA: {
         const COPYDATASTRUCT *data = (const COPYDATASTRUCT *)lParam;

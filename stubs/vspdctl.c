@@ -79,6 +79,9 @@ static void utf16_to_utf8(const uint8_t *in, size_t max, char *out, size_t size)
 
 static void put32(uint8_t *at, uint32_t v) { memcpy(at, &v, 4); }
 
+/* A port-list record: its length, the name's offset (8), the name, padded to 4 bytes. */
+static uint32_t record_length(const Port *p) { return (8 + strlen(p->name) + 1 + 3) & ~3u; }
+
 int CreatePair(const char *p1, const char *p2)
 {
     int i, a = -1, b = -1;
@@ -167,13 +170,13 @@ int QueryBus(const uint8_t *request, uint32_t size, uint8_t *out, uint32_t out_s
     memcpy(&command, request + 4, 4);
     if (command == 1) {
         for (i = 0; i < MAX_PORTS; i++)
-            if (ports[i].used) need += (8 + strlen(ports[i].name) + 1 + 3) & ~3u;
+            if (ports[i].used) need += record_length(&ports[i]);
         if (out_size < need) { errno = ERROR_INSUFFICIENT_BUFFER; return 0; }
         memset(out, 0, need);
         for (i = 0; i < MAX_PORTS; i++) {
             uint32_t length;
             if (!ports[i].used) continue;
-            length = (8 + strlen(ports[i].name) + 1 + 3) & ~3u;
+            length = record_length(&ports[i]);
             put32(out + at, length);
             put32(out + at + 4, 8);
             strcpy((char *)out + at + 8, ports[i].name);
