@@ -4,9 +4,13 @@
  * Messages: WM_COPYDATA to a window that no procedure in this process hooks prints one line on
  * standard output; a window hooked through SetWindowLongA gets its messages through its procedure.
  * Keys: keybd_event keeps each key's state, which GetKeyState returns.
+ * Windows Forms puts each control on two X windows: an outer one with the properties (WM_NAME is
+ * the control's text) and an inner one, its only child, that is Control.Handle and holds the child
+ * controls. The inner window's text is its outer window's, and its parent is the holder's inner one.
  */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
+#include <X11/Xatom.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -62,15 +66,49 @@ void *WindowFromPoint(POINT pt)
     return (void *)w;
 }
 
-void *GetParent(uintptr_t hwnd)
+/* The X parent; 0 for the root window, or where the window is not there. Called under the lock. */
+static Window x_parent(Window w)
 {
     Window root = 0, parent = 0, *children = NULL;
     unsigned int n;
+    if (!display() || !XQueryTree(dpy, w, &root, &parent, &children, &n) || x_failed) return 0;
+    if (children) XFree(children);
+    return parent;
+}
+
+/* Whether the window has a WM_NAME property, "" as well. Called under the lock. */
+static int has_name(Window w)
+{
+    Atom type = None;
+    int format;
+    unsigned long count, after;
+    unsigned char *value = NULL;
+    if (!w || !display()) return 0;
+    XGetWindowProperty(dpy, w, XA_WM_NAME, 0, 0, False, AnyPropertyType, &type, &format, &count, &after, &value);
+    if (value) XFree(value);
+    return !x_failed && type != None;
+}
+
+/* The outer window of a control's inner window; 0 where the window is no inner one. Under the lock. */
+static Window outer_window(Window w)
+{
+    Window parent;
+    if (has_name(w)) return 0;
+    parent = x_parent(w);
+    return has_name(parent) ? parent : 0;
+}
+
+void *GetParent(uintptr_t hwnd)
+{
+    Window root, parent, outer;
     pthread_mutex_lock(&lock);
-    if (display() && XQueryTree(dpy, hwnd, &root, &parent, &children, &n) && !x_failed) {
-        if (children) XFree(children);
-        if (parent == root) parent = 0;
-    } else parent = 0;
+    parent = x_parent(hwnd);
+    root = dpy ? DefaultRootWindow(dpy) : 0;
+    if (parent == root) parent = 0;
+    else if ((outer = outer_window(hwnd))) {   /* the holder's inner window, 0 for a form's */
+        parent = x_parent(outer);
+        if (!outer_window(parent)) parent = 0;
+    }
     pthread_mutex_unlock(&lock);
     return (void *)parent;
 }
@@ -113,13 +151,15 @@ int GetClassName(uintptr_t hwnd, char *buf, int max)
     return n;
 }
 
-/* WM_NAME in UTF-8, to be freed; "" where the window has none. */
+/* WM_NAME in UTF-8, an inner window's from its outer one, to be freed; "" where there is none. */
 static char *window_name(uintptr_t hwnd)
 {
     XTextProperty prop;
     char **list = NULL, *s;
     int count = 0;
+    Window outer;
     pthread_mutex_lock(&lock);
+    if ((outer = outer_window(hwnd))) hwnd = outer;
     if (display() && XGetWMName(dpy, hwnd, &prop) && !x_failed) {
         Xutf8TextPropertyToTextList(dpy, &prop, &list, &count);
         XFree(prop.value);

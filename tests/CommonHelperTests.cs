@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CommonHelper;
@@ -42,41 +41,35 @@ namespace Tests
 
     public class SpyTests
     {
-        [DllImport("libX11")] private static extern IntPtr XOpenDisplay(IntPtr name);
-        [DllImport("libX11")] private static extern int XStoreName(IntPtr display, IntPtr window, string name);
-        [DllImport("libX11")] private static extern int XCloseDisplay(IntPtr display);
-
-        /// <summary>Gives the form's own (client) window a WM_NAME, as a Windows control has its text.</summary>
-        private static void Name(IntPtr window, string name)
-        {
-            IntPtr display = XOpenDisplay(IntPtr.Zero);
-            XStoreName(display, window, name);
-            XCloseDisplay(display);
-            ShownForm.Pump(200);
-        }
-
         [Fact]
-        public void SpyReadsTheWindowAtAPointItsParentAndRechecksARecordedControl()
+        public void SpyReadsTheControlAtAPointItsHolderAndRechecksARecordedControl()
         {
             using (var shown = new ShownForm("Spy target", 300, 200))
             {
-                Name(shown.Form.Handle, "client text");
-                var point = new WinAPI.POINT { X = shown.Client.X + 20, Y = shown.Client.Y + 20 };
+                var label = new System.Windows.Forms.Label { Text = "12.50", Location = new Point(40, 30), Size = new Size(80, 20) };
+                shown.Form.Controls.Add(label);
+                ShownForm.Pump(300);
+                Rectangle labelBounds = shown.Form.RectangleToScreen(label.Bounds);
+                var point = new WinAPI.POINT { X = labelBounds.X + 5, Y = labelBounds.Y + 5 };
                 Spy.WindowInfo control = Spy.GetCurrentWindowInfo(point);
                 Spy.WindowInfo parent = Spy.GetParentWindowInfo(point);
-                Assert.Equal(shown.Form.Handle, control.Handle);
-                Assert.Equal("client text", control.Text);
-                Assert.Equal(shown.Client, control.Bounds);
+                Assert.Equal(label.Handle, control.Handle);
+                Assert.Equal("12.50", control.Text);
+                Assert.Equal(labelBounds, control.Bounds);
+                Assert.Equal(shown.Form.Handle, parent.Handle);
                 Assert.Equal("Spy target", parent.Text);
-                Assert.Equal(shown.Client.Location, parent.Bounds.Location);
-                Assert.Equal(control.Handle, Spy.GetWindowInfo(control.Handle).Handle);
-                Assert.Equal("client text", Spy.GetWindowInfo(control.Handle).Text);
+                Assert.Equal(label.Handle, Spy.GetWindowInfo(label.Handle).Handle);
+                Assert.Equal("12.50", Spy.GetWindowInfo(label.Handle).Text);
 
-                Assert.Equal("client text", Spy.GetText(control, parent));
+                Assert.Equal("12.50", Spy.GetText(control, parent));
                 Assert.Equal("", Spy.GetText(new Spy.WindowInfo("other", control.Handle, "", control.Bounds, point), parent));
                 Assert.Equal("", Spy.GetText(new Spy.WindowInfo(control.Class, control.Handle, "", new Rectangle(1, 1, 5, 5), point), parent));
                 Assert.Equal("", Spy.GetText(control, new Spy.WindowInfo(parent.Class, parent.Handle, "another title", parent.Bounds, point)));
-                Assert.Equal("", Spy.GetText(control, new Spy.WindowInfo(parent.Class, parent.Handle, "", new Rectangle(1, 1, 5, 5), point)));
+
+                // Over the form itself: its text is its title, and it has no parent.
+                var formPoint = new WinAPI.POINT { X = shown.Client.X + 5, Y = shown.Client.Y + 5 };
+                Assert.Equal("Spy target", Spy.GetCurrentWindowInfo(formPoint).Text);
+                Assert.Equal(IntPtr.Zero, Spy.GetParentWindowInfo(formPoint).Handle);
             }
             // Nothing but the root window is left at the point: it has no parent.
             Assert.Equal(IntPtr.Zero, Spy.GetParentWindowInfo(new WinAPI.POINT { X = 5, Y = 5 }).Handle);
