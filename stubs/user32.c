@@ -338,5 +338,5 @@ int keybd_event(unsigned char vk, unsigned char scan, int flags, intptr_t extra)
 
 short GetKeyState(int vk)
 {
-    return key_state[vk & 0xFF];
+    return vk >= 0 && vk < 256 ? key_state[vk] : 0; /* a value with modifier bits is no virtual key */
 }

@@ -55,6 +55,10 @@ namespace Tests
                 // Killed: none is left running (an unreaped one is a zombie, state Z).
                 System.Threading.Thread.Sleep(200);
                 Assert.DoesNotContain(Process.GetProcessesByName("dproxy"), p => !File.ReadAllText("/proc/" + p.Id + "/stat").Contains(") Z "));
+                // An installer that cannot start is told as false.
+                _helper.InstallVSPD("/no/such/installer");
+                Assert.True(results.TryTake(out installed, 10000));
+                Assert.False(installed);
 
                 using (RegistryKey entry = uninstall.CreateSubKey("vspd-test"))
                 {

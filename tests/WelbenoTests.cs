@@ -1,9 +1,11 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Welbeno;
 using Xunit;
 
@@ -65,6 +67,23 @@ namespace Tests
         }
 
         [Fact]
+        public void DecimalWrittenUnderACommaCultureFallsBackToTheDefaultUnderADotCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                ConfigXml.LoadFile(_dir, "a.xml").SetDecimal("price", 2.5m);
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                Assert.Equal(1m, ConfigXml.LoadFile(_dir, "a.xml").GetDecimal("price", 1m));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void XmlNodesAreReadCreatedAndAppended()
         {
             ConfigXml config = ConfigXml.LoadFile(_dir, "a.xml");
@@ -114,12 +133,12 @@ namespace Tests
         }
 
         [Fact]
-        public void HashesAreHexWithoutLeadingZerosPerByte()
+        public void HashesAreTwoHexDigitsPerByte()
         {
-            Assert.Equal("90150983cd24fb0d6963f7d28e17f72", EncryptHelper.Md5Hex("abc"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", EncryptHelper.Md5Hex("abc"));
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "hello");
-            Assert.Equal("aaf4c61ddcc5e8a2dabedef3b482cd9aea9434d", EncryptHelper.GetFileMD5(file));
+            Assert.Equal("aaf4c61ddcc5e8a2dabede0f3b482cd9aea9434d", EncryptHelper.GetFileMD5(file));
             File.Delete(file);
             Assert.Equal("", EncryptHelper.GetFileMD5(file));
         }
@@ -175,8 +194,8 @@ namespace Tests
         public void IpCheckCountsFourPartsAndRangesThem()
         {
             Assert.True("192.168.1.10".CheckIPValidate());
-            Assert.True("1..2.3.4".CheckIPValidate());
-            Assert.True("1.x.3.4".CheckIPValidate());
+            Assert.False("1..2.3.4".CheckIPValidate());
+            Assert.False("1.x.3.4".CheckIPValidate());
             Assert.False("0.1.2.3".CheckIPValidate());
             Assert.False("1.2.3.256".CheckIPValidate());
             Assert.False("1.2.3".CheckIPValidate());

@@ -1136,10 +1136,10 @@ namespace CommonHelper
                 case Keys.Shift | Keys.ShiftKey:
                     _key = Keys.ShiftKey;
                     break;
-                // Control | Alt | Menu (0x60012) is rewritten to Alt | ControlKey = 0x40000 | 0x11
-                // = 0x40011. The later int cast passes that whole value on, not only 0x11.
+                // Control | Alt | Menu (0x60012), as AltGr arrives, is rewritten to ControlKey
+                // (0x11), so the later int cast passes a plain virtual key.
                 case Keys.Control | Keys.Alt | Keys.Menu:
-                    _key = Keys.Alt | Keys.ControlKey;
+                    _key = Keys.ControlKey;
                     break;
                 // All other values, including plain ShiftKey or ControlKey without a flag, go to
                 // the lookup unchanged.

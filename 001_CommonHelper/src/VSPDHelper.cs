@@ -250,7 +250,7 @@ namespace CommonHelper
                 object displayName = subKey.GetValue("DisplayName");
 
                 // Entries without a DisplayName are skipped.
-                if (displayName == null) continue;
+                if (displayName == null) { subKey.Close(); continue; }
                 if (!displayName.ToString().ToLower().Contains(PasswordBuff.ToLower()))
                 {
                     subKey.Close();
@@ -271,6 +271,7 @@ namespace CommonHelper
                     }
                 }
                 subKey.Close();
+                key.Close();
                 return true;
             }
             key.Close();
@@ -287,7 +288,7 @@ namespace CommonHelper
                 RegistryKey subKey = key.OpenSubKey(keyNames[i]);
                 object displayName = subKey.GetValue("DisplayName");
 
-                if (displayName == null) continue;
+                if (displayName == null) { subKey.Close(); continue; }
                 if (!displayName.ToString().ToLower().Contains(PasswordBuff.ToLower()))
                 {
                     subKey.Close();
@@ -308,6 +309,8 @@ namespace CommonHelper
                     }
                 }
                 subKey.Close();
+                baseKey.Close();
+                key.Close();
                 return true;
             }
             baseKey.Close();
@@ -321,8 +324,8 @@ namespace CommonHelper
             try
             {
                 // The work runs on a pool thread, so the catch here only sees failures in starting
-                // the task. The outcome comes only through InstallVSPDEvent, raised on that
-                // thread.
+                // the task; a failure inside it is logged and raised as false by the continuation.
+                // The outcome comes only through InstallVSPDEvent, raised on that thread.
                 Task.Factory.StartNew(() =>
                 {
                     bool installed = false;
@@ -362,7 +365,11 @@ namespace CommonHelper
 
                     bool result = SearchInstallKey("\\com0com", @"vsp0com.exe", ref installed);
                     if (installVSPDHandler != null) installVSPDHandler(this, result);
-                });
+                }).ContinueWith(task =>
+                {
+                    LogHelper.Log.Error("XieZai", task.Exception.InnerException);
+                    if (installVSPDHandler != null) installVSPDHandler(this, false);
+                }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -410,9 +417,9 @@ namespace CommonHelper
                 try
                 {
                     // The registry path depends on the static version. The CNC key is opened for
-                    // writing, and its subkey names are the recorded pair ports. If the key is
+                    // reading, and its subkey names are the recorded pair ports. If the key is
                     // missing or cannot be opened, the result is an empty list.
-                    RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\com0com\" + version + @"\CNC", true);
+                    RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Software\com0com\" + version + @"\CNC");
                     string[] ports = key.GetSubKeyNames();
                     if (ports.Length > 0) virtualPorts.AddRange(ports);
                     key.Close();
@@ -521,6 +528,7 @@ namespace CommonHelper
                 if (Marshal.GetLastWin32Error() != 122L)
                 {
                     Marshal.FreeHGlobal(portStruct);
+                    Marshal.FreeHGlobal(request);
                     return null;
                 }
                 Marshal.FreeHGlobal(portStruct);
@@ -619,6 +627,7 @@ namespace CommonHelper
                 if (Marshal.GetLastWin32Error() != 122L)
                 {
                     Marshal.FreeHGlobal(portStruct);
+                    Marshal.FreeHGlobal(QueryBusInfomation);
                     return null;
                 }
                 Marshal.FreeHGlobal(portStruct);
@@ -684,7 +693,9 @@ namespace CommonHelper
                 Marshal.WriteInt16(vspdProgAccessList, Marshal.SizeOf(typeof(PortEntry)) * i + maskBytes.Length, 0);
             }
 
-            return SetAccessList(new StringBuilder(Port), vspdProgAccessList, vspdProgAccessSize);
+            bool succ = SetAccessList(new StringBuilder(Port), vspdProgAccessList, vspdProgAccessSize);
+            Marshal.FreeHGlobal(vspdProgAccessList);
+            return succ;
         }
 
         /// <summary>
@@ -733,7 +744,9 @@ namespace CommonHelper
             Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte1").ToInt32(), wr.DTR);
             Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte4").ToInt32(), wr.OUT2);
             Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte3").ToInt32(), wr.OUT1);
-            return SetWiring(new StringBuilder(Port), ptr, wrStructSize);
+            bool succ = SetWiring(new StringBuilder(Port), ptr, wrStructSize);
+            Marshal.FreeHGlobal(ptr);
+            return succ;
         }
         #endregion
 

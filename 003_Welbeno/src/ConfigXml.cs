@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Runtime.CompilerServices;
@@ -359,8 +360,9 @@ namespace Welbeno
         }
 
         /// <summary>
-        /// Decimals parse with the current culture, so a file written under one culture's decimal
-        /// separator may not parse under another and will fall back to the default.
+        /// Decimals parse with the current culture and no thousands separator, so a file written
+        /// under one culture's decimal separator does not parse under another and falls back to
+        /// the default.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal GetDecimal(string key, decimal _default = 0m)
@@ -374,7 +376,7 @@ namespace Welbeno
                 while (!_decimalsCache.ContainsKey(key))
                 {
                     decimal val;
-                    if (!decimal.TryParse(this.GetString(key, ""), out val))
+                    if (!decimal.TryParse(this.GetString(key, ""), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out val))
                     {
                         val = _default;
                     }

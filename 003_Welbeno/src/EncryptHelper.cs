@@ -14,10 +14,12 @@ namespace Welbeno
 
 
             var rsaParameters = ParseRsaKeyFromPem(_pemContent);
-            var rsa = new RSACryptoServiceProvider();
-            rsa.ImportParameters(rsaParameters);
-            var result = rsa.Encrypt(Encoding.UTF8.GetBytes(str), false);
-            return result;
+            using (var rsa = new RSACryptoServiceProvider())
+            {
+                rsa.ImportParameters(rsaParameters);
+                var result = rsa.Encrypt(Encoding.UTF8.GetBytes(str), false);
+                return result;
+            }
         }
         public static byte[] RSAEntryFromByte(string str, byte[] bs)
         {
@@ -193,7 +195,7 @@ namespace Welbeno
             for (int i = 0; i < bs.Length; i++)
             {
                 var b = bs[i];
-                sb.Append(b.ToString("x"));
+                sb.Append(b.ToString("x2"));
             }
             return sb.ToString();
         }
@@ -214,7 +216,7 @@ namespace Welbeno
                     for (int i = 0; i < md5.Length; i++)
                     {
                         byte by = md5[i];
-                        Md5 += by.ToString("x");
+                        Md5 += by.ToString("x2");
                     }
                 }
                 else

@@ -144,20 +144,20 @@ namespace Welbeno
         {
             if (string.IsNullOrWhiteSpace(str)) { return false; }
 
-            // Empty pieces are dropped before the count check, so "1..2.3.4" splits to four parts
-            // and passes; the four-part count is the only shape rule.
-            String[] strs = str.Split(new String[] { @"." }, StringSplitOptions.RemoveEmptyEntries);
+            // Empty pieces are kept, so "1..2.3.4" splits to five parts and fails the four-part
+            // count, and an empty octet fails below as a non-number.
+            String[] strs = str.Split(new String[] { @"." }, StringSplitOptions.None);
             if (4 != strs.Length) { return false; }
 
-            // ToInt maps a non-numeric part to 0, so the first octet rejects it via "<= 0", while
-            // a non-numeric later octet is read as 0 and passes.
+            // ToInt maps a non-numeric first octet to 0, rejected via "<= 0", and a non-numeric
+            // later octet to -1, rejected via "< 0".
             int one = ToInt(strs[0], 0);
             if (one > 255 || one <= 0) { return false; }
-            int two = ToInt(strs[1], 0);
+            int two = ToInt(strs[1], -1);
             if (two > 255 || two < 0) { return false; }
-            int thr = ToInt(strs[2], 0);
+            int thr = ToInt(strs[2], -1);
             if (thr > 255 || thr < 0) { return false; }
-            int four = ToInt(strs[3], 0);
+            int four = ToInt(strs[3], -1);
             if (four > 255 || four < 0) { return false; }
 
             return true;
@@ -253,8 +253,12 @@ namespace Welbeno
             string[] ss = _str.Split(new string[] { @",", ";", @"|" }, StringSplitOptions.RemoveEmptyEntries);
             if (3 != ss.Length) return null;
             int[] values = new int[3];
+            // A component outside 0-255 gives null, not a wrapped byte.
             for (int i = 0; i < ss.Length; i++)
-                values[i] = (byte)(ss[i].ToInt(0));
+            {
+                values[i] = ss[i].ToInt(0);
+                if (values[i] < 0 || values[i] > 255) return null;
+            }
             return Color.FromArgb(values[0], values[1], values[2]);
         }
 

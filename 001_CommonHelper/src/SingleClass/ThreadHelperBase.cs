@@ -12,6 +12,7 @@ namespace CommonHelper.SingleClass
     public abstract class ThreadHelperBase<T> where T : class
     {
         private static T instance;
+        private static readonly object instanceLocker = new object();
         /// <summary>
         /// 多线程单例
         /// </summary>
@@ -25,11 +26,16 @@ namespace CommonHelper.SingleClass
                 }
                 else
                 {
-                    // Builds the instance by reflection from the type's full name, so T needs a
-                    // public parameterless constructor found in T's own assembly.
-                    T _instance = (T)Assembly.GetAssembly(typeof(T)).CreateInstance(typeof(T).ToString());
-                    instance = _instance;
-                    return _instance;
+                    // Threads that get here together take turns, and only the first builds it.
+                    lock (instanceLocker)
+                    {
+                        if (instance != null) return instance;
+                        // Builds the instance by reflection from the type's full name, so T needs a
+                        // public parameterless constructor found in T's own assembly.
+                        T _instance = (T)Assembly.GetAssembly(typeof(T)).CreateInstance(typeof(T).ToString());
+                        instance = _instance;
+                        return _instance;
+                    }
                 }
             }
         }
