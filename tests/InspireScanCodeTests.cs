@@ -42,7 +42,16 @@ namespace Tests
         private string Log()
         {
             string folder = Path.Combine(_dir, "LogFiles");
-            return Directory.Exists(folder) ? string.Concat(Directory.GetFiles(folder).Select(File.ReadAllText)) : "";
+            try
+            {
+                return Directory.Exists(folder) ? string.Concat(Directory.GetFiles(folder).Select(File.ReadAllText)) : "";
+            }
+            catch (IOException)
+            {
+                // A form in this process is still writing the file, and Mono lets no one read it
+                // meanwhile; the next poll reads it.
+                return "";
+            }
         }
 
         private static bool WaitFor(Func<bool> done, int seconds = 20)
