@@ -206,31 +206,25 @@ namespace Welbeno
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetString(string key, string _default = "")
         {
-            object _cachedStrings = _locker_CachedStrings;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedStrings)
             {
-                System.Threading.Monitor.Enter(_cachedStrings, ref __lockTaken);
-                string output;
                 if (_stringsCache.ContainsKey(key))
                 {
-                    output = _stringsCache[key];
+                    return _stringsCache[key];
                 }
                 else
                 {
-                    string str;
+                    string content;
                     XmlNode node = GetXmlNode(key);
                     if (node == null)
                     {
-                        str = null;
+                        content = null;
                     }
                     else
                     {
-                        str = node.InnerText;
+                        content = node.InnerText;
                     }
-                    string content = str;
-                    // This loop body returns on its first pass, so it acts as a single check.
-                    while (string.IsNullOrWhiteSpace(content))
+                    if (string.IsNullOrWhiteSpace(content))
                     {
                         _stringsCache.Add(key, _default);
                         return _default;
@@ -238,11 +232,6 @@ namespace Welbeno
                     _stringsCache.Add(key, content);
                     return content;
                 }
-                return output;
-            }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedStrings);
             }
         }
 
@@ -254,11 +243,8 @@ namespace Welbeno
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetString(string key, string value)
         {
-            object _cachedStrings = _locker_CachedStrings;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedStrings)
             {
-                System.Threading.Monitor.Enter(_cachedStrings, ref __lockTaken);
                 if (value == null)
                 {
                     value = "";
@@ -284,10 +270,6 @@ namespace Welbeno
                 Save();
                 LogHelper.Log.Info("ID" + _thisProcess + ": Updated config value to <" + value + "> for key <" + key + ">");
             }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedStrings);
-            }
         }
 
         /// <summary>
@@ -297,12 +279,8 @@ namespace Welbeno
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetInt(string key, int _default = 0)
         {
-            object _cachedIntegers = _locker_CachedIntegers;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedIntegers)
             {
-                System.Threading.Monitor.Enter(_cachedIntegers, ref __lockTaken);
-                int output;
                 if (!_intsCache.ContainsKey(key))
                 {
                     int val;
@@ -315,12 +293,7 @@ namespace Welbeno
                     _intsCache.Add(key, val);
                     return val;
                 }
-                output = _intsCache[key];
-                return output;
-            }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedIntegers);
+                return _intsCache[key];
             }
         }
 
@@ -332,11 +305,8 @@ namespace Welbeno
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetInt(string key, int value)
         {
-            object _cachedIntegers = _locker_CachedIntegers;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedIntegers)
             {
-                System.Threading.Monitor.Enter(_cachedIntegers, ref __lockTaken);
                 if (!_intsCache.ContainsKey(key))
                 {
                     _intsCache.Add(key, value);
@@ -353,10 +323,6 @@ namespace Welbeno
                 // culture.
                 SetString(key, value.ToString() ?? "");
             }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedIntegers);
-            }
         }
 
         /// <summary>
@@ -367,13 +333,9 @@ namespace Welbeno
         [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal GetDecimal(string key, decimal _default = 0m)
         {
-            object _cachedDecimals = _locker_CachedDecimals;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedDecimals)
             {
-                System.Threading.Monitor.Enter(_cachedDecimals, ref __lockTaken);
-                // This loop body returns on its first pass, so it acts as a single check.
-                while (!_decimalsCache.ContainsKey(key))
+                if (!_decimalsCache.ContainsKey(key))
                 {
                     decimal val;
                     if (!decimal.TryParse(this.GetString(key, ""), NumberStyles.Number & ~NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out val))
@@ -383,23 +345,15 @@ namespace Welbeno
                     _decimalsCache.Add(key, val);
                     return val;
                 }
-                decimal output = _decimalsCache[key];
-                return output;
-            }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedDecimals);
+                return _decimalsCache[key];
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetDecimal(string key, decimal value)
         {
-            object _cachedDecimals = _locker_CachedDecimals;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedDecimals)
             {
-                System.Threading.Monitor.Enter(_cachedDecimals, ref __lockTaken);
                 if (_decimalsCache.ContainsKey(key))
                 {
                     if (_decimalsCache[key] == value)
@@ -416,10 +370,6 @@ namespace Welbeno
                 // "1,5".
                 SetString(key, value.ToString() ?? "");
             }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedDecimals);
-            }
         }
 
         /// <summary>
@@ -430,23 +380,18 @@ namespace Welbeno
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool GetBool(string key, bool _default = false)
         {
-            object _cachedBooleans = _locker_CachedBooleans;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedBooleans)
             {
-                System.Threading.Monitor.Enter(_cachedBooleans, ref __lockTaken);
                 if (_boolsCache.ContainsKey(key))
                 {
-                    bool output = _boolsCache[key];
-                    return output;
+                    return _boolsCache[key];
                 }
                 else
                 {
-                    bool def = _default;
                     if (string.IsNullOrWhiteSpace(GetString(key)))
                     {
-                        _boolsCache.Add(key, def);
-                        return def;
+                        _boolsCache.Add(key, _default);
+                        return _default;
                     }
                     else if (GetString(key) == "true")
                     {
@@ -460,21 +405,14 @@ namespace Welbeno
                     }
                 }
             }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedBooleans);
-            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetBool(string key, bool value)
         {
 
-            object _cachedBooleans = _locker_CachedBooleans;
-            bool __lockTaken = false;
-            try
+            lock (_locker_CachedBooleans)
             {
-                System.Threading.Monitor.Enter(_cachedBooleans, ref __lockTaken);
                 if (_boolsCache.ContainsKey(key))
                 {
                     if (_boolsCache[key] == value)
@@ -490,10 +428,6 @@ namespace Welbeno
                 // Booleans are always written as lowercase "true" or "false", which is the form
                 // GetBool recognises.
                 SetString(key, value ? "true" : "false");
-            }
-            finally
-            {
-                if (__lockTaken) System.Threading.Monitor.Exit(_cachedBooleans);
             }
         }
 
