@@ -17,14 +17,12 @@ namespace Welbeno
             using (var rsa = new RSACryptoServiceProvider())
             {
                 rsa.ImportParameters(rsaParameters);
-                var result = rsa.Encrypt(Encoding.UTF8.GetBytes(str), false);
-                return result;
+                return rsa.Encrypt(Encoding.UTF8.GetBytes(str), false);
             }
         }
         public static byte[] RSAEntryFromByte(string str, byte[] bs)
         {
-            var strPemContent = Encoding.UTF8.GetString(bs);
-            return RSAEncry(str, strPemContent);
+            return RSAEncry(str, Encoding.UTF8.GetString(bs));
 
 
         }
@@ -73,42 +71,40 @@ namespace Welbeno
         #endregion
 
         #region RSA
-        static RSAParameters ParseRsaKeyFromPem(string e)
+        static RSAParameters ParseRsaKeyFromPem(string pem)
         {
-            var r = new RSAParameters();
+            var rsaParameters = new RSAParameters();
 
-            int o;
+            int offset;
 
-            byte[] Q = DecodePem(e);
+            byte[] der = DecodePem(pem);
 
-            o = 0;
-            if (Q[o++] != 0x30)
+            offset = 0;
+            if (der[offset++] != 0x30)
             {
-                var str = string.Format(LookupString(330), Q[0].ToString("x"));
-                throw new Exception(str);
+                throw new Exception(string.Format(LookupString(330), der[0].ToString("x")));
             }
 
-            ReadLength(Q, ref o);
-            o = o + 1 + 16;
+            ReadLength(der, ref offset);
+            offset = offset + 1 + 16;
 
-            ReadLength(Q, ref o);
-            o = o + 1 + 2;
+            ReadLength(der, ref offset);
+            offset = offset + 1 + 2;
 
-            ReadLength(Q, ref o);
-            o++;
+            ReadLength(der, ref offset);
+            offset++;
 
-            r.Modulus = ReadInteger(Q, ref o);
+            rsaParameters.Modulus = ReadInteger(der, ref offset);
 
-            r.Exponent = ReadInteger(Q, ref o);
+            rsaParameters.Exponent = ReadInteger(der, ref offset);
 
-            return r;
+            return rsaParameters;
 
         }
 
-        static byte[] DecodePem(string e)
+        static byte[] DecodePem(string content)
         {
             string keyType = LookupString(442);
-            string content = e;
             string header = string.Format(LookupString(466), keyType);
             string footer = string.Format(LookupString(512), keyType);
 
@@ -122,59 +118,59 @@ namespace Welbeno
             return Convert.FromBase64String(base64);
         }
 
-        static int ReadLength(byte[] e, ref int o)
+        static int ReadLength(byte[] der, ref int offset)
         {
-            int s, z = 0;
-            s = e[o];
-            if (s == 0x00) throw new ArgumentOutOfRangeException("length", "长度超过4位整数");
-            if (s >= 128)
+            int lengthByte, length = 0;
+            lengthByte = der[offset];
+            if (lengthByte == 0x00) throw new ArgumentOutOfRangeException("length", "长度超过4位整数");
+            if (lengthByte >= 128)
             {
-                s = s & 127;
-                while (s-- > 0)
+                lengthByte = lengthByte & 127;
+                while (lengthByte-- > 0)
                 {
-                    o = o + 1;
-                    z <<= 8;
-                    z += e[o];
+                    offset = offset + 1;
+                    length <<= 8;
+                    length += der[offset];
                 }
             }
             else
             {
-                z = s;
+                length = lengthByte;
             }
-            return z;
+            return length;
         }
 
-        static byte[] ReadInteger(byte[] Q, ref int o)
+        static byte[] ReadInteger(byte[] der, ref int offset)
         {
-            var s = new { end0 = 0, end1 = 0, };
-            int z;
+            var range = new { start = 0, end = 0, };
+            int length;
 
-            if (Q[o] != 0x02) throw new Exception("解析公钥模量，起始结束位错误");
+            if (der[offset] != 0x02) throw new Exception("解析公钥模量，起始结束位错误");
 
-            o = o + 1;
+            offset = offset + 1;
 
-            z = ReadLength(Q, ref o);
+            length = ReadLength(der, ref offset);
 
-            s = new
+            range = new
             {
-                end0 = o + 1,
-                end1 = o + z,
+                start = offset + 1,
+                end = offset + length,
             };
-            o = s.end0;
+            offset = range.start;
 
-            while (Q[o] == 0x00) o++;
+            while (der[offset] == 0x00) offset++;
 
-            if (Q[o] > 127)
+            if (der[offset] > 127)
             {
-                s = new
+                range = new
                 {
-                    end0 = o,
-                    end1 = s.end1,
+                    start = offset,
+                    end = range.end,
                 };
             }
 
-            var result = (Q).Where((key, index) => index >= s.end0 && index <= s.end1).ToArray();
-            o = s.end1 + 1;
+            var result = der.Where((b, index) => index >= range.start && index <= range.end).ToArray();
+            offset = range.end + 1;
 
             return result;
 
@@ -182,7 +178,7 @@ namespace Welbeno
 
         static string LookupString(int id)
         {
-            return (string)ResourceHost.ResourceStrings.EaKoS1Mhs(id);
+            return ResourceHost.ResourceStrings.EaKoS1Mhs(id);
         }
 
         #endregion
@@ -194,8 +190,7 @@ namespace Welbeno
 
             for (int i = 0; i < bs.Length; i++)
             {
-                var b = bs[i];
-                sb.Append(b.ToString("x2"));
+                sb.Append(bs[i].ToString("x2"));
             }
             return sb.ToString();
         }
@@ -204,32 +199,31 @@ namespace Welbeno
         /// </summary>
         public static string GetFileMD5(string filePath)
         {
-            string Md5 = "";
+            string hash = "";
             try
             {
                 if (File.Exists(filePath))
                 {
-                    byte[] md5 = SHA1.Create().ComputeHash(File.ReadAllBytes(filePath));
+                    byte[] hashBytes = SHA1.Create().ComputeHash(File.ReadAllBytes(filePath));
 
-                    Md5 = "";
+                    hash = "";
 
-                    for (int i = 0; i < md5.Length; i++)
+                    for (int i = 0; i < hashBytes.Length; i++)
                     {
-                        byte by = md5[i];
-                        Md5 += by.ToString("x2");
+                        hash += hashBytes[i].ToString("x2");
                     }
                 }
                 else
                 {
-                    Md5 = "";
+                    hash = "";
                 }
             }
             catch (Exception ex)
             {
                 LogHelper.Log.Fatal("获取文件MD5出错 ", ex);
-                Md5 = "";
+                hash = "";
             }
-            return Md5;
+            return hash;
         }
     }
 }

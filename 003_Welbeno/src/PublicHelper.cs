@@ -12,14 +12,14 @@ namespace Welbeno
         public static string GetRandomChar(int lengthCount)
         {
 
-            string tempString = "";
+            string randomString = "";
             //minchar
             int minChar = 97;
             //maxchar
             char maxChar = 'z';
             // The pool holds 62 characters in this order: a-z, then A-Z, then 0-9.
             List<char> chars = new List<char>();
-            while (minChar <= (int)maxChar)
+            while (minChar <= maxChar)
             {
                 chars.Add((char)minChar);
                 minChar++;
@@ -28,7 +28,7 @@ namespace Welbeno
             minChar = 65;
             //maxchar
             maxChar = 'Z';
-            while (minChar <= (int)maxChar)
+            while (minChar <= maxChar)
             {
                 chars.Add((char)minChar);
                 minChar++;
@@ -37,28 +37,28 @@ namespace Welbeno
             minChar = 48;
             //maxchar
             maxChar = '9';
-            while (minChar <= (int)maxChar)
+            while (minChar <= maxChar)
             {
                 chars.Add((char)minChar);
                 minChar++;
             }
-            using (RNGCryptoServiceProvider r = new RNGCryptoServiceProvider())
+            using (RNGCryptoServiceProvider rng = new RNGCryptoServiceProvider())
             {
                 byte[] buffer = new byte[4];
                 while (lengthCount > 0)
                 {
-                    r.GetBytes(buffer);
+                    rng.GetBytes(buffer);
                     // The modulo over 62 slightly favours the lower indexes, because 2^32 is not a
                     // multiple of 62.
                     int iIndex = (int)(BitConverter.ToUInt32(buffer, 0) % (uint)chars.Count);
-                    tempString += chars[iIndex].ToString();
+                    randomString += chars[iIndex].ToString();
                     lengthCount--;
                 }
             }
             // lengthCount is 0 after the loop, so this padding never changes the string; zero or a
             // negative length gives "".
-            tempString = tempString.PadLeft(lengthCount, '0');
-            return tempString;
+            randomString = randomString.PadLeft(lengthCount, '0');
+            return randomString;
         }
     }
 }

@@ -9,7 +9,8 @@ namespace Welbeno
     public static class WelbenoCoreExtensions
     {
         /// <summary>
-        /// StringDouble
+        /// 字符串转 double
+        /// Text to a double.
         /// </summary>
         /// <param name="obj"></param>
         /// <param name="_default"></param>
@@ -24,13 +25,13 @@ namespace Welbeno
             // Parsing uses the current culture, so "1,5" and "1.5" can give different results on
             // different machines.
             if (double.TryParse(obj.ToString(), out v)) return v;
-            else v = _default;
-            return v;
+            return _default;
         }
 
 
         /// <summary>
-        /// Stringdecimal
+        /// 字符串转 decimal
+        /// Text to a decimal.
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
@@ -40,12 +41,12 @@ namespace Welbeno
             if (null == obj) return _default;
             decimal v;
             if (decimal.TryParse(obj.ToString(), out v)) return v;
-            else v = _default;
-            return v;
+            return _default;
         }
 
         /// <summary>
-        /// Stringint
+        /// 字符串转 int
+        /// Text to an int.
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
@@ -57,13 +58,13 @@ namespace Welbeno
             // Values outside the int range, like "3000000000", fail TryParse and return _default,
             // the same as non-numeric text.
             if (int.TryParse(obj.ToString(), out r)) return r;
-            else r = _default;
-            return r;
+            return _default;
         }
 
 
         /// <summary>
-        /// Stringstring
+        /// 对象转字符串，null 为空字符串
+        /// An object's text, "" for null.
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
@@ -76,7 +77,8 @@ namespace Welbeno
 
 
         /// <summary>
-        /// StringyyyyMMdd
+        /// 日期转 yyyyMMdd 字符串
+        /// A date as yyyyMMdd text.
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
@@ -87,7 +89,7 @@ namespace Welbeno
         }
 
         /// <summary>
-        /// StringDateTime：解析 yyyyMMdd_HH 的小时戳（如 20240303_14），其他文本抛出异常。
+        /// 字符串转 DateTime：解析 yyyyMMdd_HH 的小时戳（如 20240303_14），其他文本抛出异常。
         /// Parses an hour stamp yyyyMMdd_HH (e.g. 20240303_14); any other text throws.
         /// </summary>
         /// <param name="str"></param>
@@ -99,7 +101,8 @@ namespace Welbeno
         }
 
         /// <summary>
-        /// StringyyyyMMdd HH:mm:ss
+        /// 日期转 yyyyMMdd HH:mm:ss 字符串
+        /// A date and time as yyyyMMdd HH:mm:ss text.
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
@@ -110,7 +113,8 @@ namespace Welbeno
         }
 
         /// <summary>
-        /// DateTime00000
+        /// 当天的开始时间 00:00:00
+        /// The start of the day, 00:00:00.
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
@@ -121,7 +125,8 @@ namespace Welbeno
         }
 
         /// <summary>
-        /// DateTime235959
+        /// 当天的结束时间 23:59:59
+        /// The end of the day, 23:59:59.
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
@@ -135,7 +140,8 @@ namespace Welbeno
 
 
         /// <summary>
-        /// Stringip
+        /// 检查字符串是否为 IP 地址
+        /// Whether the text is an IP address.
         /// </summary>
         /// <param name="str"></param>
         /// <returns></returns>
@@ -165,19 +171,17 @@ namespace Welbeno
 
 
         /// <summary>
-        /// bytestring
+        /// 字节数组转十六进制字符串，以 | 分隔
+        /// Bytes as hex text separated by |.
         /// </summary>
         /// <param name="bsArray"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ByteToString(this byte[] bsArray)
         {
-            byte[] bt;
             string str = "";
-            bt = bsArray;
-            for (int i = 0; i < bt.Length; i++)
+            for (int i = 0; i < bsArray.Length; i++)
             {
-                byte b = bt[i];
                 // The separator goes before every byte except the first, so { 0x0A, 0xFF } gives
                 // "0A|FF"; a null array throws at the Length read.
                 if (string.IsNullOrWhiteSpace(str)) { str = ""; }
@@ -185,7 +189,7 @@ namespace Welbeno
                 {
                     str += "|";
                 }
-                str += b.ToString("X2");
+                str += bsArray[i].ToString("X2");
             }
             return str;
         }
@@ -217,21 +221,21 @@ namespace Welbeno
         }
 
         /// <param name="bytes">bytes</param>
-        /// <param name="strcutType">structType</param>
+        /// <param name="structType">structType</param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static object BytesToStruct(this byte[] bytes, System.Type strcutType)
+        public static object BytesToStruct(this byte[] bytes, System.Type structType)
         {
             int intSize;
             IntPtr intPtr = IntPtr.Zero;
-            intSize = Marshal.SizeOf(strcutType);
+            intSize = Marshal.SizeOf(structType);
             intPtr = Marshal.AllocHGlobal(intSize);
             try
             {
-                // bytes must hold at least SizeOf(strcutType) bytes or Copy throws; any extra
+                // bytes must hold at least SizeOf(structType) bytes or Copy throws; any extra
                 // bytes are ignored.
                 Marshal.Copy(bytes, 0, intPtr, intSize);
-                return Marshal.PtrToStructure(intPtr, strcutType);
+                return Marshal.PtrToStructure(intPtr, structType);
             }
             finally
             {
@@ -241,7 +245,8 @@ namespace Welbeno
 
 
         /// <summary>
-        /// StringcolorRGB
+        /// 字符串转 RGB 颜色
+        /// Text to an RGB colour.
         /// </summary>
         /// <param name="_str"></param>
         /// <returns></returns>
@@ -264,7 +269,8 @@ namespace Welbeno
 
 
         /// <summary>
-        /// stringpoint (x,y)
+        /// 字符串转 Point (x,y)
+        /// Text to a Point (x,y).
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
@@ -284,7 +290,8 @@ namespace Welbeno
         }
 
         /// <summary>
-        /// stringrectangle (x,y,width,height)
+        /// 字符串转 Rectangle (x,y,width,height)
+        /// Text to a Rectangle (x,y,width,height).
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
