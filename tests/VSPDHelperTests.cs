@@ -68,6 +68,20 @@ namespace Tests
                 _helper.InstallVSPD("/no/such/installer");
                 Assert.True(results.TryTake(out installed, 10000));
                 Assert.True(installed);
+
+                // Another com0com install counts as installed too, and the uninstaller it registered is started.
+                string script = Path.Combine(Path.GetTempPath(), "vspd-uninstall.sh");
+                File.Delete(script + ".ran");
+                File.WriteAllText(script, "#!/bin/sh\ntouch \"$0.ran\"\n");
+                Process.Start("chmod", "+x " + script).WaitForExit();
+                using (RegistryKey entry = uninstall.CreateSubKey("vspd-test"))
+                {
+                    entry.SetValue("DisplayName", @"Null-modem emulator \com0com 2.2");
+                    entry.SetValue("UninstallString", script);
+                }
+                Assert.True(_helper.InstalledVSPD);
+                for (int i = 0; i < 50 && !File.Exists(script + ".ran"); i++) System.Threading.Thread.Sleep(100);
+                Assert.True(File.Exists(script + ".ran"));
                 uninstall.DeleteSubKeyTree("vspd-test");
             }
         }

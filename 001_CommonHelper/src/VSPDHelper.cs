@@ -165,67 +165,8 @@ namespace CommonHelper
         #endregion
 
         #region 事件
-        private InstallVSPDHandle installVSPDHandler;
-        public event InstallVSPDHandle InstallVSPDEvent
-        {
-            add
-            {
-                // Lock-free add: the new delegate is combined and swapped in with CompareExchange.
-                // The loop repeats until no other thread has changed the field between the read
-                // and the swap.
-                InstallVSPDHandle InstallVSPDEventHandle;
-                InstallVSPDHandle x = installVSPDHandler;
-                do
-                {
-                    InstallVSPDEventHandle = x;
-                    InstallVSPDHandle value2 = (InstallVSPDHandle)Delegate.Combine(InstallVSPDEventHandle, value);
-                    x = Interlocked.CompareExchange(ref installVSPDHandler, value2, InstallVSPDEventHandle);
-                }
-                while ((object)x != (object)InstallVSPDEventHandle);
-            }
-            remove
-            {
-                // Same compare-and-swap loop as add, using Delegate.Remove.
-                InstallVSPDHandle InstallVSPDEventHandle;
-                InstallVSPDHandle x = installVSPDHandler;
-                do
-                {
-                    InstallVSPDEventHandle = x;
-                    InstallVSPDHandle value2 = (InstallVSPDHandle)Delegate.Remove(InstallVSPDEventHandle, value);
-                    x = Interlocked.CompareExchange(ref installVSPDHandler, value2, InstallVSPDEventHandle);
-                }
-                while ((object)x != (object)InstallVSPDEventHandle);
-            }
-        }
-        private CreatePairHnadle createPairHandler;
-        public event CreatePairHnadle CreatePairEvent
-        {
-            add
-            {
-                CreatePairHnadle CreatePairEventHandle;
-                CreatePairHnadle x = createPairHandler;
-                do
-                {
-                    CreatePairEventHandle = x;
-                    CreatePairHnadle value2 = (CreatePairHnadle)Delegate.Combine(CreatePairEventHandle, value);
-                    x = Interlocked.CompareExchange(ref createPairHandler, value2, CreatePairEventHandle);
-                }
-                while ((object)x != (object)CreatePairEventHandle);
-            }
-            remove
-            {
-                CreatePairHnadle CreatePairEventHandle;
-                CreatePairHnadle x = createPairHandler;
-                do
-                {
-                    CreatePairEventHandle = x;
-                    CreatePairHnadle value2 = (CreatePairHnadle)Delegate.Remove(CreatePairEventHandle, value);
-                    x = Interlocked.CompareExchange(ref createPairHandler, value2, CreatePairEventHandle);
-                }
-                while ((object)x != (object)CreatePairEventHandle);
-            }
-        }
-
+        public event InstallVSPDHandle InstallVSPDEvent;
+        public event CreatePairHnadle CreatePairEvent;
         #endregion
 
         #region Func
@@ -233,15 +174,15 @@ namespace CommonHelper
         /// <summary>
         /// 查找安装的程序
         /// </summary>
-        /// <param name="PasswordBuff">安装的DisplayName必须包含的字符串</param>
-        /// <param name="NotContant">DisplayName同时包含该字符串时Result置为true，否则启动登记的程序</param>
+        /// <param name="ProductName">安装的DisplayName必须包含的字符串</param>
+        /// <param name="InstalledName">DisplayName同时包含该字符串时Result置为true，否则启动登记的程序</param>
         /// <returns></returns>
-        private bool SearchInstallKey(string PasswordBuff, string NotContant, ref bool Result)
+        private bool SearchInstallKey(string ProductName, string InstalledName, ref bool Result)
         {
-            // Only the first uninstall entry whose DisplayName contains PasswordBuff is used, and
-            // finding it returns true. Result is set only when that name also contains NotContant.
-            // Otherwise the program registered in that entry is started, and the method still
-            // returns true.
+            // Only the first uninstall entry whose DisplayName contains ProductName is used, and
+            // finding it returns true. Result is set only when that name also contains
+            // InstalledName. Otherwise the uninstaller registered in that entry is started, and
+            // the method still returns true.
             RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
             string[] keyNames = key.GetSubKeyNames();
             for (int i = 0; i < keyNames.Length; i++)
@@ -251,18 +192,18 @@ namespace CommonHelper
 
                 // Entries without a DisplayName are skipped.
                 if (displayName == null) { subKey.Close(); continue; }
-                if (!displayName.ToString().ToLower().Contains(PasswordBuff.ToLower()))
+                if (!displayName.ToString().ToLower().Contains(ProductName.ToLower()))
                 {
                     subKey.Close();
                     continue;
                 }
-                if (displayName.ToString().ToLower().Contains(NotContant.ToLower()))
+                if (displayName.ToString().ToLower().Contains(InstalledName.ToLower()))
                 {
                     Result = true;
                 }
                 else
                 {
-                    object programPath = subKey.GetValue("PLACEHOLDER_VALUE_NAME");
+                    object programPath = subKey.GetValue("UninstallString");
                     if (programPath != null)
                     {
                         Process process = new Process();
@@ -289,18 +230,18 @@ namespace CommonHelper
                 object displayName = subKey.GetValue("DisplayName");
 
                 if (displayName == null) { subKey.Close(); continue; }
-                if (!displayName.ToString().ToLower().Contains(PasswordBuff.ToLower()))
+                if (!displayName.ToString().ToLower().Contains(ProductName.ToLower()))
                 {
                     subKey.Close();
                     continue;
                 }
-                if (displayName.ToString().ToLower().Contains(NotContant.ToLower()))
+                if (displayName.ToString().ToLower().Contains(InstalledName.ToLower()))
                 {
                     Result = true;
                 }
                 else
                 {
-                    object programPath = subKey.GetValue("PLACEHOLDER_VALUE_NAME");
+                    object programPath = subKey.GetValue("UninstallString");
                     if (programPath != null)
                     {
                         Process process = new Process();
@@ -333,7 +274,7 @@ namespace CommonHelper
                     // installer is not run.
                     if (SearchInstallKey("\\com0com", @"vsp0com.exe", ref installed))//找到了安装的程序
                     {
-                        if (installVSPDHandler != null) installVSPDHandler(this, true);
+                        if (InstallVSPDEvent != null) InstallVSPDEvent(this, true);
                         return;
                     }
 
@@ -355,7 +296,7 @@ namespace CommonHelper
                     {
                         if (KillDproxyProcess())
                         {
-                            if (installVSPDHandler != null) installVSPDHandler(this, true);
+                            if (InstallVSPDEvent != null) InstallVSPDEvent(this, true);
                             return;
                         }
 
@@ -364,17 +305,17 @@ namespace CommonHelper
                     }
 
                     bool result = SearchInstallKey("\\com0com", @"vsp0com.exe", ref installed);
-                    if (installVSPDHandler != null) installVSPDHandler(this, result);
+                    if (InstallVSPDEvent != null) InstallVSPDEvent(this, result);
                 }).ContinueWith(task =>
                 {
                     LogHelper.Log.Error("XieZai", task.Exception.InnerException);
-                    if (installVSPDHandler != null) installVSPDHandler(this, false);
+                    if (InstallVSPDEvent != null) InstallVSPDEvent(this, false);
                 }, TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
                 LogHelper.Log.Error("XieZai", e);
-                if (installVSPDHandler != null) installVSPDHandler(this, false);
+                if (InstallVSPDEvent != null) InstallVSPDEvent(this, false);
             }
         }
 
@@ -386,16 +327,16 @@ namespace CommonHelper
         {
             try
             {
-                Process[] _Process = Process.GetProcessesByName("dproxy");
-                if (_Process != null)
+                Process[] processes = Process.GetProcessesByName("dproxy");
+                if (processes != null)
                 {
-                    if (_Process.Length > 0)
+                    if (processes.Length > 0)
                     {
-                        for (int i = 0; i < _Process.Length; i++)
+                        for (int i = 0; i < processes.Length; i++)
                         {
                             Thread.Sleep(1000);
-                            _Process[i].Kill();
-                            _Process[i].Dispose();
+                            processes[i].Kill();
+                            processes[i].Dispose();
                         }
                         return true;
                     }
@@ -434,7 +375,7 @@ namespace CommonHelper
 
         private static bool SetupPair(object p1, object p2)
         {
-            bool w = false;
+            bool succ = false;
             RegistryKey key = null;
             try
             {
@@ -449,14 +390,14 @@ namespace CommonHelper
                 key.SetValue("portname", p1);
                 key.SetValue("portparameters", p2);
                 key.Close();
-                w = true;
+                succ = true;
             }
             catch (Exception ex)
             {
                 if (key != null) key.Close();
                 LogHelper.Log.Error("GengXin", ex);
             }
-            return w;
+            return succ;
         }
         #region CreatePair
         public void CreatePair(string Port1, string Port2)
@@ -472,13 +413,13 @@ namespace CommonHelper
                     succ = succ ? SetupPair(Port1, Port2) : false;
                     // The handler is called 500 ms after the pair call, on the task's thread.
                     Thread.Sleep(500);
-                    if (createPairHandler != null) createPairHandler(this, succ, Port1, Port2);
+                    if (CreatePairEvent != null) CreatePairEvent(this, succ, Port1, Port2);
                 }
                 catch (Exception ex)
                 {
                     // On an exception, the handler gets empty port names instead of the ones
                     // requested.
-                    if (createPairHandler != null) createPairHandler(this, false, "", "");
+                    if (CreatePairEvent != null) CreatePairEvent(this, false, "", "");
                     LogHelper.Log.Error("CreatePair", ex);
                 }
             }).Start();
@@ -615,33 +556,33 @@ namespace CommonHelper
 
             // The whole-bus query sends an 8-byte header: its size (8) and then command 1, with no
             // port name.
-            IntPtr QueryBusInfomation = Marshal.AllocHGlobal(8);
-            Marshal.WriteInt32(QueryBusInfomation, 0, 8);
-            Marshal.WriteInt32(QueryBusInfomation, 4, 1);
+            IntPtr request = Marshal.AllocHGlobal(8);
+            Marshal.WriteInt32(request, 0, 8);
+            Marshal.WriteInt32(request, 4, 1);
 
             IntPtr portStruct = Marshal.AllocHGlobal((int)ListSize);
             // This uses the same grow-and-retry rule as the single-port query. Error 122 doubles
             // the buffer, and any other error returns null.
-            while (!QueryBus(QueryBusInfomation, 8, portStruct, ListSize))
+            while (!QueryBus(request, 8, portStruct, ListSize))
             {
                 if (Marshal.GetLastWin32Error() != 122L)
                 {
                     Marshal.FreeHGlobal(portStruct);
-                    Marshal.FreeHGlobal(QueryBusInfomation);
+                    Marshal.FreeHGlobal(request);
                     return null;
                 }
                 Marshal.FreeHGlobal(portStruct);
                 ListSize *= 2;
                 portStruct = Marshal.AllocHGlobal((int)ListSize);
             }
-            Marshal.FreeHGlobal(QueryBusInfomation);
+            Marshal.FreeHGlobal(request);
 
             IntPtr current = portStruct;
             // The result is a chain of variable-length records. Each record starts with its own
             // byte length, and a length of 0 ends the chain. At offset 4 of each record is the
             // name offset, relative to that record.
-            int Device = Marshal.ReadInt32(current, 0);
-            while (Device != 0)
+            int recordLength = Marshal.ReadInt32(current, 0);
+            while (recordLength != 0)
             {
                 int nameOffset = Marshal.ReadInt32(current, 4);
                 if (nameOffset != 0)
@@ -656,9 +597,9 @@ namespace CommonHelper
                     }
                 }
 
-                // The next record lies exactly Device bytes after the current one.
-                current = IntPtr.Add(current, Device);
-                Device = Marshal.ReadInt32(current, 0);
+                // The next record lies exactly recordLength bytes after the current one.
+                current = IntPtr.Add(current, recordLength);
+                recordLength = Marshal.ReadInt32(current, 0);
             }
             Marshal.FreeHGlobal(portStruct);
 
