@@ -180,11 +180,11 @@ namespace CommonHelper
             WinAPI.RECT rect = new WinAPI.RECT();
             WinAPI.GetClipBox(hdc, ref rect);
             // Keep the previous brush so it can be selected back before the DC is released.
-            IntPtr ptr = WinAPI.SelectObject(hdc, HighlightBrush);
+            IntPtr oldBrush = WinAPI.SelectObject(hdc, HighlightBrush);
             // PATINVERT
             WinAPI.PatBlt(hdc, rect.Left, rect.Top, rect.Right - rect.Left, rect.Bottom - rect.Top,
                 0x005A0049);
-            WinAPI.SelectObject(hdc, ptr);
+            WinAPI.SelectObject(hdc, oldBrush);
 
             // Clip is cleared and every handle released in reverse order of acquisition so the
             // screen DC is left as it was.

@@ -77,9 +77,9 @@ namespace CommonHelper
             if (WinAPI.WmCopyData == msg)
             {
                 // The string is marshalled as ANSI, matching how the sender packs it.
-                CopyDataStruct temp = (CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(CopyDataStruct));
+                CopyDataStruct copyData = (CopyDataStruct)Marshal.PtrToStructure(lParam, typeof(CopyDataStruct));
                 if (GetMessage != null)
-                    GetMessage(new GetMessageEventArgs(wParam, temp.DataVal));
+                    GetMessage(new GetMessageEventArgs(wParam, copyData.DataVal));
             }
             // Every message, including copy-data, is still passed on to the original procedure.
             return CallWindowProc(_prevProc, hWnd, msg, wParam, lParam);
@@ -103,12 +103,12 @@ namespace CommonHelper
         /// <param name="mess">消息</param>
         public void SendMessage(IntPtr ptr, string mess)
         {
-            CopyDataStruct temp = new CopyDataStruct();
-            temp.DataVal = mess;
-            temp.DwData = IntPtr.Zero;
+            CopyDataStruct copyData = new CopyDataStruct();
+            copyData.DataVal = mess;
+            copyData.DwData = IntPtr.Zero;
             // Length counts ANSI bytes plus one for the terminating null; for "abc" this is 4.
-            temp.CbData = 1 + System.Text.Encoding.Default.GetBytes(mess).Length;
-            SendMessage(ptr, WinAPI.WmCopyData, 1280, ref temp);
+            copyData.CbData = 1 + System.Text.Encoding.Default.GetBytes(mess).Length;
+            SendMessage(ptr, WinAPI.WmCopyData, 1280, ref copyData);
         }
 
         private struct CopyDataStruct

@@ -16,14 +16,14 @@ namespace CommonHelper
         /// <summary>
         /// 获取Keys转换为字符串
         /// </summary>
-        /// <param name="_key"></param>
+        /// <param name="key"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string KeyToString(Keys _key)
+        public static string KeyToString(Keys key)
         {
             // The outer switch only screens out the four mask and modifier values. Everything else
             // goes to the inner switch.
-            switch (_key)
+            switch (key)
             {
                 // Keys.KeyCode (0xFFFF), Keys.Shift (0x10000), Keys.Modifiers (0xFFFF0000) and
                 // Keys.Control (0x20000) are masks or modifier flags, not single keys. They break
@@ -40,7 +40,7 @@ namespace CommonHelper
                     #region
                     // The inner switch returns from every branch, including default. Control
                     // therefore never falls out of it to the statement after the outer switch.
-                    switch (_key)
+                    switch (key)
                     {
                         // Keys.None (0) maps to "" like the other non-printing keys. An empty
                         // result cannot be told apart from "no key".
@@ -1116,30 +1116,30 @@ namespace CommonHelper
         /// <summary>
         /// 获取按键状态
         /// </summary>
-        /// <param name="_key"></param>
+        /// <param name="key"></param>
         /// <returns></returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool KeyStatus(Keys _key)
+        public static bool KeyStatus(Keys key)
         {
             // This switch strips a modifier flag from values as they arrive combined with their
             // own key. For example, a Control key event carries Keys.Control | Keys.ControlKey
             // (0x20011), which becomes ControlKey (0x11) before the lookup.
-            switch (_key)
+            switch (key)
             {
                 // Capital is assigned to itself, so this case leaves the value as it was.
                 case Keys.Capital:
-                    _key = Keys.Capital;
+                    key = Keys.Capital;
                     break;
                 case Keys.Control | Keys.ControlKey:
-                    _key = Keys.ControlKey;
+                    key = Keys.ControlKey;
                     break;
                 case Keys.Shift | Keys.ShiftKey:
-                    _key = Keys.ShiftKey;
+                    key = Keys.ShiftKey;
                     break;
                 // Control | Alt | Menu (0x60012), as AltGr arrives, is rewritten to ControlKey
                 // (0x11), so the later int cast passes a plain virtual key.
                 case Keys.Control | Keys.Alt | Keys.Menu:
-                    _key = Keys.ControlKey;
+                    key = Keys.ControlKey;
                     break;
                 // All other values, including plain ShiftKey or ControlKey without a flag, go to
                 // the lookup unchanged.
@@ -1150,12 +1150,12 @@ namespace CommonHelper
             // this low-order bit means "toggled on", for example Caps Lock lit. The bit array
             // takes its bits from the bytes in memory order, so index 0 is the lowest bit of the
             // first byte.
-            if (_key == Keys.Capital || _key == Keys.NumLock || _key == Keys.Scroll)
-                return new BitArray(BitConverter.GetBytes(WinAPI.GetKeyState((int)_key)))[0] == true;
+            if (key == Keys.Capital || key == Keys.NumLock || key == Keys.Scroll)
+                return new BitArray(BitConverter.GetBytes(WinAPI.GetKeyState((int)key)))[0];
             // For every other key, bit 15 is read. This is the top bit of the 16-bit state and
             // means "currently down". With the little-endian bytes of BitConverter on Windows,
             // index 15 is the high bit of the second byte.
-            return new BitArray(BitConverter.GetBytes(WinAPI.GetKeyState((int)_key)))[15] == true;
+            return new BitArray(BitConverter.GetBytes(WinAPI.GetKeyState((int)key)))[15];
         }
         #endregion
     }

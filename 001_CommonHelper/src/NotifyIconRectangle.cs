@@ -34,10 +34,10 @@ namespace CommonHelper
 		{
 			Point position = Cursor.Position;
 			MyIcon.hWnd = WinAPI.WindowFromPoint(position);
-			int num = SendMessage(MyIcon.hWnd, 1082, IntPtr.Zero, IntPtr.Zero);
+			int buttonSize = SendMessage(MyIcon.hWnd, 1082, IntPtr.Zero, IntPtr.Zero);
 			// The reply packs height in the high word and width in the low word.
-			MyIcon.Height = ((num / 65536) & 0xFFFF);
-			MyIcon.Width = (num & 0xFFFF);
+			MyIcon.Height = ((buttonSize / 65536) & 0xFFFF);
+			MyIcon.Width = (buttonSize & 0xFFFF);
 			WinAPI.RECT rc;
 			if (WinAPI.GetWindowRect(MyIcon.hWnd, out rc))
 			{

@@ -180,10 +180,9 @@ namespace CommonHelper
             // A null or empty name fails before any spooler call is made.
             if (String.IsNullOrEmpty(printer))
                 return false;
-            byte[] ansibuf = buf;
             // Every buffer is unescaped before printing, so raw data that happens to hold a
             // backslash, 'x' and two hex digits is changed as well.
-            ansibuf = Unescape(buf);
+            byte[] ansibuf = Unescape(buf);
             // Open the printer.  
             if (OpenPrinter(printer.Normalize(), out hPrinter, IntPtr.Zero))
             {

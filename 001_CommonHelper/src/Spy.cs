@@ -19,171 +19,170 @@ namespace CommonHelper
             {
             }
 
-            public WindowInfo(string className, IntPtr handle, string text, Rectangle bounds, WinAPI.POINT _Point)
+            public WindowInfo(string className, IntPtr handle, string text, Rectangle bounds, WinAPI.POINT point)
             {
                 Class = className;
                 Handle = handle;
                 Text = text;
                 Bounds = bounds;
-                Point = _Point;
+                Point = point;
 
             }
         }
 
-        public static WindowInfo GetCurrentWindowInfo(WinAPI.POINT _POINT)
+        public static WindowInfo GetCurrentWindowInfo(WinAPI.POINT point)
         {
-            var ptr = WinAPI.WindowFromPoint(_POINT);
+            var ptr = WinAPI.WindowFromPoint(point);
             // The raw read goes first here. The setting-driven read is a fallback for a blank or
             // whitespace title.
-            string s = WinAPI.GetWindowTextRaw(ptr);
-            if (string.IsNullOrWhiteSpace(s))
+            string text = WinAPI.GetWindowTextRaw(ptr);
+            if (string.IsNullOrWhiteSpace(text))
             {
-                s = GetText(ptr);
+                text = GetText(ptr);
             }
 
             string cls = GetClassName(ptr);
             Rectangle bounds = GetWindowBounds(ptr);
 
-            return new WindowInfo(cls, ptr, s, bounds, _POINT);
+            return new WindowInfo(cls, ptr, text, bounds, point);
 
         }
 
-        public static WindowInfo GetParentWindowInfo(WinAPI.POINT _POINT)
+        public static WindowInfo GetParentWindowInfo(WinAPI.POINT point)
         {
             // When the window under the point has no parent, the result has an empty class, a zero
             // handle and an empty rectangle.
-            IntPtr ptr = WinAPI.GetParent(WinAPI.WindowFromPoint(_POINT));
-            string s = string.Empty;
-            IntPtr value = IntPtr.Zero;
+            IntPtr ptr = WinAPI.GetParent(WinAPI.WindowFromPoint(point));
+            string cls = string.Empty;
+            IntPtr handle = IntPtr.Zero;
             string text = string.Empty;
-            Rectangle r = new Rectangle();
+            Rectangle bounds = new Rectangle();
             if (ptr != IntPtr.Zero)
             {
-                value = ptr;
+                handle = ptr;
                 text = GetText(ptr);
-                s = GetClassName(ptr);
-                r = GetWindowBounds(ptr);
+                cls = GetClassName(ptr);
+                bounds = GetWindowBounds(ptr);
             }
-            var windowInfo = new WindowInfo(s, value, text, r, _POINT);
-            return windowInfo;
+            return new WindowInfo(cls, handle, text, bounds, point);
         }
 
         /// <summary>
         /// Returns an empty string when any check fails. Otherwise it returns the text of the
         /// window now under the control's recorded point.
         /// </summary>
-        public static string GetText(WindowInfo _control, WindowInfo _controlParent)
+        public static string GetText(WindowInfo control, WindowInfo controlParent)
         {
-            WindowInfo GetLocationInfo = GetCurrentWindowInfo(_control.Point);
-            if (_control.Class != GetLocationInfo.Class)
+            WindowInfo current = GetCurrentWindowInfo(control.Point);
+            if (control.Class != current.Class)
             {
                 return "";
             }
-            Rectangle LocationInfo = GetLocationInfo.Bounds;
+            Rectangle bounds = current.Bounds;
             // Only the top-left corner is compared, so a control that was resized but not moved
             // still counts as the same one.
-            if (_control.Bounds.X != LocationInfo.X || _control.Bounds.Y != LocationInfo.Y)
+            if (control.Bounds.X != bounds.X || control.Bounds.Y != bounds.Y)
             {
                 return "";
             }
 
             // The parent is found again from the point recorded with it. Its class, corner and
             // title must all match before the control's text is returned.
-            WindowInfo hwnd = GetParentWindowInfo(_controlParent.Point);
-            if (hwnd.Class != _controlParent.Class)
+            WindowInfo parent = GetParentWindowInfo(controlParent.Point);
+            if (parent.Class != controlParent.Class)
             {
                 return "";
             }
-            LocationInfo = hwnd.Bounds;
-            if (LocationInfo.X != _controlParent.Bounds.X || LocationInfo.Y != _controlParent.Bounds.Y)
+            bounds = parent.Bounds;
+            if (bounds.X != controlParent.Bounds.X || bounds.Y != controlParent.Bounds.Y)
             {
                 return "";
             }
             // The recorded parent title only has to appear inside the current title, so extra text
             // around it still matches. A recorded empty title always passes.
-            if (!hwnd.Text.Contains(_controlParent.Text))
+            if (!parent.Text.Contains(controlParent.Text))
             {
                 return "";
             }
-            return GetLocationInfo.Text;
+            return current.Text;
         }
         /// <summary>
         /// 获取窗口信息
         /// </summary>
-        /// <param name="_handle">句柄</param>
+        /// <param name="handle">句柄</param>
         /// <returns>窗口信息对象</returns>
-        public static WindowInfo GetWindowInfo(IntPtr _handle)
+        public static WindowInfo GetWindowInfo(IntPtr handle)
         {
             WinAPI.POINT pt = new WinAPI.POINT();
             pt.X = Cursor.Position.X;
             pt.Y = Cursor.Position.Y;
             // The read order is the reverse of GetCurrentWindowInfo. The recorded point is the
             // cursor's position at call time, not a point inside the window.
-            string str = GetText(_handle);
-            if (string.IsNullOrWhiteSpace(str))
+            string text = GetText(handle);
+            if (string.IsNullOrWhiteSpace(text))
             {
-                str = WinAPI.GetWindowTextRaw(_handle);
+                text = WinAPI.GetWindowTextRaw(handle);
             }
-            string cls = GetClassName(_handle);
-            Rectangle bounds = GetWindowBounds(_handle);
-            return new WindowInfo(cls, _handle, str, bounds, pt);
+            string cls = GetClassName(handle);
+            Rectangle bounds = GetWindowBounds(handle);
+            return new WindowInfo(cls, handle, text, bounds, pt);
         }
 
         /// <summary>
         /// 通过句柄获取窗口标题，读取方式由全局设置决定。
         /// </summary>
-        /// <param name="o">窗口句柄。</param>
+        /// <param name="hWnd">窗口句柄。</param>
         /// <returns>窗口标题。</returns>
-        private static string GetText(IntPtr o)
+        private static string GetText(IntPtr hWnd)
         {
             // The global setting chooses which text read is tried first. The other read is used
             // only when the first gives null or empty.
-            return GetText(o, GlobalStatic.Ins.FormReginzeMoneyExt == 1);
+            return GetText(hWnd, GlobalStatic.Ins.FormReginzeMoneyExt == 1);
         }
 
         /// <summary>
         /// 通过句柄获取窗口标题。
         /// </summary>
-        /// <param name="o">窗口句柄。</param>
+        /// <param name="hWnd">窗口句柄。</param>
         /// <returns>窗口标题。</returns>
-        private static string GetText(IntPtr o, bool _isSuper)
+        private static string GetText(IntPtr hWnd, bool rawFirst)
         {
-            string s;
-            if (_isSuper)
+            string text;
+            if (rawFirst)
             {
-                s = WinAPI.GetWindowTextRaw(o);
-                if (string.IsNullOrEmpty(s))
+                text = WinAPI.GetWindowTextRaw(hWnd);
+                if (string.IsNullOrEmpty(text))
                 {
-                    s = WinAPI.GetWindowText(o);
+                    text = WinAPI.GetWindowText(hWnd);
                 }
             }
             else
             {
-                s = WinAPI.GetWindowText(o);
-                if (string.IsNullOrEmpty(s))
+                text = WinAPI.GetWindowText(hWnd);
+                if (string.IsNullOrEmpty(text))
                 {
-                    s = WinAPI.GetWindowTextRaw(o);
+                    text = WinAPI.GetWindowTextRaw(hWnd);
                 }
             }
-            return s;
+            return text;
         }
 
         /// <summary>
         /// 通过句柄获取类名。
         /// </summary>
-        private static string GetClassName(IntPtr o)
+        private static string GetClassName(IntPtr hWnd)
         {
-            return WinAPI.GetClassName(o);
+            return WinAPI.GetClassName(hWnd);
         }
 
         /// <summary>
         /// 通过句柄获取窗口坐标。
         /// </summary>
-        /// <param name="o">窗口句柄。</param>
-        private static Rectangle GetWindowBounds(IntPtr o)
+        /// <param name="hWnd">窗口句柄。</param>
+        private static Rectangle GetWindowBounds(IntPtr hWnd)
         {
             WinAPI.RECT rect = new WinAPI.RECT();
-            WinAPI.GetWindowRect(o, out rect);
+            WinAPI.GetWindowRect(hWnd, out rect);
             float dpiX = 96f;
             try
             {

@@ -32,9 +32,8 @@ namespace CommonHelper.SingleClass
                         if (instance != null) return instance;
                         // Builds the instance by reflection from the type's full name, so T needs a
                         // public parameterless constructor found in T's own assembly.
-                        T _instance = (T)Assembly.GetAssembly(typeof(T)).CreateInstance(typeof(T).ToString());
-                        instance = _instance;
-                        return _instance;
+                        instance = (T)Assembly.GetAssembly(typeof(T)).CreateInstance(typeof(T).ToString());
+                        return instance;
                     }
                 }
             }
@@ -122,12 +121,12 @@ namespace CommonHelper.SingleClass
         /// <summary>
         /// 内部使用Thread线程池
         /// </summary>
-        /// <param name="o"></param>
-        private void Internal_StartTop(object o)
+        /// <param name="index"></param>
+        private void Internal_StartTop(object index)
         {
             // The flag is checked only between passes, so Internal_Start must return for Stop to
             // end the thread.
-            while (isStartLst[(int)o])
+            while (isStartLst[(int)index])
             {
                 Internal_Start();
             }

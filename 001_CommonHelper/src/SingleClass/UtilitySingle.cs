@@ -27,8 +27,7 @@ namespace CommonHelper.SingleClass
             {
                 return _value;
             }
-            _value = _default;
-            return _value;
+            return _default;
         }
 
         /// <summary>
@@ -89,8 +88,7 @@ namespace CommonHelper.SingleClass
             System.Collections.IEnumerator d = ctrl.Controls.GetEnumerator();
             while (d.MoveNext())
             {
-                Control c = (Control)d.Current;
-                lst.Add(c);
+                lst.Add((Control)d.Current);
             }
             ctrl.Controls.Clear();
             foreach (Control item in lst)
@@ -106,31 +104,31 @@ namespace CommonHelper.SingleClass
         /// <returns></returns>
         public static List<string> GetRevisionList(string path)
         {
-            string[] files = Directory.GetDirectories(path);
-            string revisonstr = null;
-            List<string> _list = new List<string>();
-            for (int i = 0; i < files.Length; i++)
+            string[] folders = Directory.GetDirectories(path);
+            string folderName = null;
+            List<string> revisions = new List<string>();
+            for (int i = 0; i < folders.Length; i++)
             {
                 // Keeps only the last path segment, the folder name, for matching.
-                revisonstr = files[i].Substring(files[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                if (Regex.IsMatch(revisonstr, SR.SR_0051_Config_VersionReg))
+                folderName = folders[i].Substring(folders[i].LastIndexOf(Path.DirectorySeparatorChar) + 1);
+                if (Regex.IsMatch(folderName, SR.SR_0051_Config_VersionReg))
                 {
-                    _list.Add(revisonstr);
+                    revisions.Add(folderName);
                 }
             }
-            return _list;
+            return revisions;
         }
 
         /// <summary>
         /// 获取启动文件
         /// </summary>
         /// <param name="filePathWelbenoChajian">文件路径</param>
-        /// <param name="str">路径</param>
+        /// <param name="folder">路径</param>
         /// <returns></returns>
-        public static bool GetStartExe(ref  string filePathWelbenoChajian, string str)
+        public static bool GetStartExe(ref  string filePathWelbenoChajian, string folder)
         {
-            bool _isShortCut = false;
-            string[] paths = Directory.GetFiles(str, "*.exe");
+            bool found = false;
+            string[] paths = Directory.GetFiles(folder, "*.exe");
             for (int i = 0; i < paths.Length; i++)
             {
                 string path = paths[i];
@@ -142,7 +140,7 @@ namespace CommonHelper.SingleClass
                 {
                     if (string.Equals(SR.SR_0051_Config_FilePath, System.Reflection.Assembly.LoadFile(path).GetName().Name, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        _isShortCut = true;
+                        found = true;
                         filePathWelbenoChajian = path;
                         break;
                     }
@@ -151,7 +149,7 @@ namespace CommonHelper.SingleClass
                 { }
             }
            
-            return _isShortCut;
+            return found;
         }
 
         /// <summary>
