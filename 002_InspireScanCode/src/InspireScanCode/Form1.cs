@@ -42,13 +42,13 @@ namespace InspireScanCode
                     {
                         this.HideOrShowControl();
                         byte deviceType = Dll_Camera.IsISPDevice();
-                        bool devicetruefalse = false;
+                        bool isScanner = false;
                         if (deviceType == 3 ||
                             deviceType == 1 ||
                             deviceType == 2)
                         {
                             /*说明当前连接的为ISP工具*/
-                            devicetruefalse = true;
+                            isScanner = true;
                         }
                         else
                         {
@@ -58,14 +58,14 @@ namespace InspireScanCode
                             this.isonline = false;
                             Dll_Camera.ISPClose();
                         }
-                        if (devicetruefalse && !this.isonline)
+                        if (isScanner && !this.isonline)
                         {
                             // ISPOpenDevice receives this form's window handle, and scanner events
                             // are then handled in WndProc; a false result leaves isonline false,
                             // so the next pass tries to open the device again.
                             this.isonline = Dll_Camera.ISPOpenDevice(this.Handle);
                         }
-                        if (devicetruefalse && this.isonline)
+                        if (isScanner && this.isonline)
                         {
                             this.showmsg = true;
                             lastLog = "扫描枪设备连接成功...";
@@ -138,32 +138,31 @@ namespace InspireScanCode
             }
         }
 
-        public bool ShowMsg(IntPtr _IntPtr)
+        public bool ShowMsg(IntPtr data)
         {
             bool sent = true;
-            string ResultString = "";
+            string code = "";
             try
             {
-                ResultString = (string)Marshal.PtrToStringUni(_IntPtr);
-                if (!string.IsNullOrWhiteSpace(ResultString))
+                code = Marshal.PtrToStringUni(data);
+                if (!string.IsNullOrWhiteSpace(code))
                 {
-                    string temp = "###";
+                    string suffix = "###";
                     // Codes longer than 12 characters get "###" appended once, unless they already
                     // end with it. Codes of 12 characters or fewer are sent unchanged.
-                    while (ResultString.Length > 12)
+                    while (code.Length > 12)
                     {
-                        if (ResultString.EndsWith(temp))
+                        if (code.EndsWith(suffix))
                             break;
-                        ResultString = ResultString + temp;
+                        code = code + suffix;
                     }
                     SmallHelper.COPYDATASTRUCT cdata = default(SmallHelper.COPYDATASTRUCT);
                     cdata.dwData = IntPtr.Zero;
-                    cdata.lpData = ResultString;
+                    cdata.lpData = code;
                     // cbData counts the bytes in the system ANSI code page plus one terminator
                     // byte. For example, "ABC" gives 4.
-                    cdata.cbData = Encoding.Default.GetBytes(ResultString).Length + 1;
-                    SmallHelper.COPYDATASTRUCT COPYDATA = (SmallHelper.COPYDATASTRUCT)cdata;
-                    SmallHelper.SendMessage(MainHandle, SmallHelper.WM_COPYDATA, 0, ref COPYDATA);
+                    cdata.cbData = Encoding.Default.GetBytes(code).Length + 1;
+                    SmallHelper.SendMessage(MainHandle, SmallHelper.WM_COPYDATA, 0, ref cdata);
                 }
             }
             catch (Exception)
@@ -172,7 +171,7 @@ namespace InspireScanCode
             }
             if (sent)
             {
-                LogFileHelper.WriteLog("扫码结果：" + ResultString);
+                LogFileHelper.WriteLog("扫码结果：" + code);
             }
             // This method always returns true, even when sending failed. A failed send only skips
             // the scan log entry.

@@ -25,7 +25,7 @@ namespace InspireScanCode
         /// <summary>
         /// 声明委托变量
         /// </summary>
-        private event PathHandler cs;
+        private event PathHandler CreateLogEvent;
 
         /// <summary>
         /// 最后建立 Log 目录时間(最快1小時才會建1次)
@@ -39,7 +39,7 @@ namespace InspireScanCode
 
         private LogFileHelper()
         {
-            cs += new PathHandler(CreateLog);
+            CreateLogEvent += new PathHandler(CreateLog);
         }
 
         private void CreateLog(string path)
@@ -81,13 +81,13 @@ namespace InspireScanCode
                                 FileInfo fileInfo = new FileInfo(fileName);
                                 // File names are expected to parse as the hour stamp written
                                 // below; a name that fails to parse aborts the whole pruning pass.
-                                DateTime d1 = Path.GetFileNameWithoutExtension(fileName).ToDateTime();
+                                DateTime fileHour = Path.GetFileNameWithoutExtension(fileName).ToDateTime();
 
-                                TimeSpan ts = DateTime.Now - d1;
+                                TimeSpan age = DateTime.Now - fileHour;
 
                                 // Strictly more than seven days, so a file from exactly a week ago
                                 // survives until the next hourly pass.
-                                if (ts.TotalDays > 7)
+                                if (age.TotalDays > 7)
                                 {
                                     fileInfo.Delete();
                                 }
@@ -100,15 +100,15 @@ namespace InspireScanCode
                 }
 
                 //获得当前时间
-                DateTime d = DateTime.Now;
+                DateTime now = DateTime.Now;
                 // One file per hour, e.g. 14:05 on 3 March 2024 writes to 20240303_14.txt.
-                String t = d.ToString(@"yyyyMMdd_HH");
+                String hourStamp = now.ToString(@"yyyyMMdd_HH");
                 //创建文件名称 fileName+今天日期
                 var writeFileFullPath = @"{0}.txt";
 
                 // Both branches open for writing, then the seek below appends at the end of the
                 // existing content.
-                writeFileFullPath = string.Format(writeFileFullPath, t);
+                writeFileFullPath = string.Format(writeFileFullPath, hourStamp);
 
                 writeFileFullPath = Path.Combine(fileFullPath, writeFileFullPath);
 

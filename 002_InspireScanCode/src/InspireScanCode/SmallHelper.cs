@@ -58,14 +58,14 @@ namespace InspireScanCode
         /// <summary>
         /// 放開按鍵
         /// </summary>
-        /// <param name="_key"></param>
-        public static void ReleaseKey(string _key)
+        /// <param name="keys"></param>
+        public static void ReleaseKey(string keys)
         {
             // Each character's code is sent as a virtual-key code, so only characters whose code
             // matches a key, such as uppercase letters and digits, press the intended key.
-            for (int i = 0; i < _key.Length; i++)
+            for (int i = 0; i < keys.Length; i++)
             {
-                ReleaseKey((int)_key[i]);
+                ReleaseKey((int)keys[i]);
             }
         }
 
@@ -92,12 +92,12 @@ namespace InspireScanCode
         /// 發送鍵盤訊息，對應有公布於 microsoft msdn 官網 Virtual-Key Codes 網頁
         /// </summary>
         /// <param name="bVk">指定鍵盤代碼（keyCode）</param>
-        /// <param name="_sleepTime">可設定 keybd_event 參數事件，預設 0 最小單位：千分之一秒</param> 
-        public static void SendKey(byte bVk, int _sleepTime = 0)
+        /// <param name="sleepTime">可設定 keybd_event 參數事件，預設 0 最小單位：千分之一秒</param> 
+        public static void SendKey(byte bVk, int sleepTime = 0)
         {
             // Flag 0 presses the key and flag 2 releases it, so every call leaves the key up; the
             // optional sleep holds it down in milliseconds.
-            keybd_event(bVk, 0, 0, 0); if (_sleepTime > 0) { Thread.Sleep(_sleepTime); }  //附帶一個參數暫離延遲離開 時間最小單位千分之一秒                           
+            keybd_event(bVk, 0, 0, 0); if (sleepTime > 0) { Thread.Sleep(sleepTime); }  //附帶一個參數暫離延遲離開 時間最小單位千分之一秒                           
             keybd_event(bVk, 0, 2, 0);
         }
     }
