@@ -13,8 +13,8 @@
 
 #define MAX_PORTS 64
 #define NAME_SIZE 256
-#define ENTRY_SIZE 516            /* PortEntry: a 512-byte name, then the access int */
-#define ENTRIES_OFFSET 72         /* PortStatusBlock.Entries */
+#define ENTRY_SIZE 516            /* AccessEntry: a 512-byte mask, then the access int */
+#define ENTRIES_OFFSET 72         /* PortStatusBlock.AccessList */
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_INVALID_PARAMETER 87
 #define ERROR_INSUFFICIENT_BUFFER 122

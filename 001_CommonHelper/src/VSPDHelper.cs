@@ -37,12 +37,12 @@ namespace CommonHelper
 
         #region swig_definitions
         [StructLayout(LayoutKind.Sequential)]
-        private class PortEntryList
+        private class AccessEntryList
         {
             public uint Count;
-            public PortEntry[] Items;
+            public AccessEntry[] Items;
 
-            public PortEntryList()
+            public AccessEntryList()
             {
             }
         };
@@ -51,19 +51,19 @@ namespace CommonHelper
         private class PortStatusBlock
         {
             public uint Size;
-            public uint Command;
-            public uint Flags;
-            public uint Status;
-            public uint Timeout;
+            public uint ApplicationNameOffset;
+            public uint RxCount;
+            public uint TxCount;
+            public uint ConnectedInstance;
             public ulong Token;
             public uint Reserved;
             public uint Capacity;
-            public ModeBlock Modes;
-            public ByteTriplet Triplet;
-            public ByteQuad Quad;
-            public CounterBlock Counters;
-            public WordBlock Word;
-            public PortEntryList Entries;
+            public BaudrateBlock Baudrate;
+            public LineControlBlock LineControl;
+            public WiringBlock Wiring;
+            public HandFlowBlock HandFlow;
+            public StateBlock State;
+            public AccessEntryList AccessList;
 
             public PortStatusBlock()
             {
@@ -71,71 +71,71 @@ namespace CommonHelper
         };
 
         [StructLayout(LayoutKind.Sequential)]
-        private class PortEntry
+        private class AccessEntry
         {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 512)]
-            public string PortName;
-            public int Index;
+            public string Mask;
+            public int AccessState;
 
-            public PortEntry()
+            public AccessEntry()
             {
             }
         };
 
         [StructLayout(LayoutKind.Sequential)]
-        private class ModeBlock
+        private class BaudrateBlock
         {
             public uint Value;
 
-            public ModeBlock()
+            public BaudrateBlock()
             {
             }
         };
 
         [StructLayout(LayoutKind.Sequential)]
-        private class CounterBlock
+        private class HandFlowBlock
         {
-            public uint Limit;
-            public uint Threshold;
-            public int Low;
-            public int High;
+            public uint ControlHandShake;
+            public uint FlowReplace;
+            public int XoffLimit;
+            public int XonLimit;
 
-            public CounterBlock()
+            public HandFlowBlock()
             {
             }
         };
 
         [StructLayout(LayoutKind.Sequential)]
-        private class ByteTriplet
+        private class LineControlBlock
         {
-            public byte ValueA;
-            public byte ValueB;
-            public byte ValueC;
+            public byte StopBits;
+            public byte Parity;
+            public byte WordLength;
 
-            public ByteTriplet()
+            public LineControlBlock()
             {
             }
         };
 
         [StructLayout(LayoutKind.Sequential)]
-        private class WordBlock
+        private class StateBlock
         {
             public uint Value;
 
-            public WordBlock()
+            public StateBlock()
             {
             }
         };
 
         [StructLayout(LayoutKind.Sequential)]
-        private class ByteQuad
+        private class WiringBlock
         {
-            public byte Byte1;
-            public byte Byte2;
-            public byte Byte3;
-            public byte Byte4;
+            public byte DTR;
+            public byte RTS;
+            public byte OUT1;
+            public byte OUT2;
 
-            public ByteQuad()
+            public WiringBlock()
             {
             }
         };
@@ -480,65 +480,63 @@ namespace CommonHelper
 
             info.name = port;
             // The declared fields of PortStatusBlock are used here only to compute byte offsets
-            // into the returned buffer. Each field name stands for whatever the driver puts at
-            // that offset, not for what the name says. Reordering or retyping any field shifts
-            // every later read.
-            int nameOffset = Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Command"));
+            // into the returned buffer. Reordering or retyping any field shifts every later read.
+            int nameOffset = Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "ApplicationNameOffset"));
             if (nameOffset != 0)
             {
                 // The value at this offset is an offset of a string relative to the start of the
                 // buffer. Zero means there is no string, and applicationName stays unset.
                 info.applicationName = Marshal.PtrToStringAuto(IntPtr.Add(portStruct, nameOffset));
             }
-            info.RxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Flags"));
-            info.TxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Status"));
-            info.ConnectedInstance = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Timeout"));
-            info.baudrate = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Modes"));
+            info.RxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "RxCount"));
+            info.TxCount = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "TxCount"));
+            info.ConnectedInstance = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "ConnectedInstance"));
+            info.baudrate = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Baudrate"));
 
-            int lineControlOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Triplet");
+            int lineControlOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "LineControl");
             info.lineControl = new LineControl();
-            info.lineControl.stopBits = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(ByteTriplet), "ValueA"));
-            info.lineControl.parity = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(ByteTriplet), "ValueB"));
-            info.lineControl.wordLength = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(ByteTriplet), "ValueC"));
+            info.lineControl.stopBits = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(LineControlBlock), "StopBits"));
+            info.lineControl.parity = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(LineControlBlock), "Parity"));
+            info.lineControl.wordLength = Marshal.ReadByte(portStruct, lineControlOffset + (int)Marshal.OffsetOf(typeof(LineControlBlock), "WordLength"));
 
-            int wiringOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Quad");
+            int wiringOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Wiring");
             info.wiring = new Wiring();
-            info.wiring.DTR = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte1"));
-            info.wiring.RTS = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte2"));
-            info.wiring.OUT1 = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte3"));
-            info.wiring.OUT2 = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(ByteQuad), "Byte4"));
+            info.wiring.DTR = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(WiringBlock), "DTR"));
+            info.wiring.RTS = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(WiringBlock), "RTS"));
+            info.wiring.OUT1 = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(WiringBlock), "OUT1"));
+            info.wiring.OUT2 = Marshal.ReadByte(portStruct, wiringOffset + (int)Marshal.OffsetOf(typeof(WiringBlock), "OUT2"));
 
-            int handFlowOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Counters");
+            int handFlowOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "HandFlow");
             info.handFlow = new HandFlow();
-            info.handFlow.controlHandShake = Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "Limit"));
-            info.handFlow.flowReplace = Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "Threshold"));
-            info.handFlow.XoffLimit = (uint)Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "Low"));
-            info.handFlow.XonLimit = (uint)Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(CounterBlock), "High"));
+            info.handFlow.controlHandShake = Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(HandFlowBlock), "ControlHandShake"));
+            info.handFlow.flowReplace = Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(HandFlowBlock), "FlowReplace"));
+            info.handFlow.XoffLimit = (uint)Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(HandFlowBlock), "XoffLimit"));
+            info.handFlow.XonLimit = (uint)Marshal.ReadInt32(portStruct, handFlowOffset + (int)Marshal.OffsetOf(typeof(HandFlowBlock), "XonLimit"));
 
             info.state = new State();
             // Bit 0 of this word means opened, bit 1 strict baud rate and bit 2 break. For
             // example, 5 means opened and in break, but not strict.
-            uint byMaskBits = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Word"));
+            uint byMaskBits = (uint)Marshal.ReadInt32(portStruct, (int)Marshal.OffsetOf(typeof(PortStatusBlock), "State"));
             info.state.Opened = (byMaskBits & 1u) == 1u;
             info.state.StrictBaudrate = (byMaskBits & 2u) == 2u;
             info.state.Break = (byMaskBits & 4u) == 4u;
 
             info.accessList = new List<ProgramAccess>();
-            int entriesOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "Entries");
+            int entriesOffset = (int)Marshal.OffsetOf(typeof(PortStatusBlock), "AccessList");
             // The entry list starts with a 4-byte count. The entries follow packed right after it,
             // which is why each read below adds 4.
             int entryCount = Marshal.ReadInt32(portStruct, entriesOffset);
-            // PortEntry takes a 512-byte inline name followed by an int. Entry i therefore starts
+            // AccessEntry takes a 512-byte inline mask followed by an int. Entry i therefore starts
             // at entriesOffset + 4 + i * entrySize. With a size of 516 bytes, entry 2 starts 1032
             // bytes past the count.
-            int entrySize = Marshal.SizeOf(typeof(PortEntry));
+            int entrySize = Marshal.SizeOf(typeof(AccessEntry));
             for (int listIndex = 0; listIndex < entryCount; listIndex++)
             {
                 ProgramAccess item = new ProgramAccess();
-                item.AccessState = Marshal.ReadInt32(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "Index") + entrySize * listIndex);
+                item.AccessState = Marshal.ReadInt32(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(AccessEntry), "AccessState") + entrySize * listIndex);
                 // The name is read as a platform-default string from the start of each entry.
                 // SetAccessList writes it there as UTF-16.
-                item.Mask = Marshal.PtrToStringAuto(IntPtr.Add(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(PortEntry), "PortName") + entrySize * listIndex));
+                item.Mask = Marshal.PtrToStringAuto(IntPtr.Add(portStruct, entriesOffset + 4 + (int)Marshal.OffsetOf(typeof(AccessEntry), "Mask") + entrySize * listIndex));
                 info.accessList.Add(item);
             }
 
@@ -621,17 +619,17 @@ namespace CommonHelper
                 return false;
             }
 
-            // The buffer holds one PortEntry-sized slot per item, laid out the same way QueryBus
+            // The buffer holds one AccessEntry-sized slot per item, laid out the same way QueryBus
             // reads them. The UTF-16 mask comes first with a two-byte terminator, and the
-            // AccessState int sits at the Index offset.
-            int vspdProgAccessSize = Marshal.SizeOf(typeof(PortEntry)) * accessList.Count;
+            // AccessState int follows it.
+            int vspdProgAccessSize = Marshal.SizeOf(typeof(AccessEntry)) * accessList.Count;
             IntPtr vspdProgAccessList = Marshal.AllocHGlobal(vspdProgAccessSize);
             for (int i = 0; i < accessList.Count; i++)
             {
-                Marshal.WriteInt32(vspdProgAccessList, Marshal.OffsetOf(typeof(PortEntry), "Index").ToInt32() + Marshal.SizeOf(typeof(PortEntry)) * i, accessList[i].AccessState);
+                Marshal.WriteInt32(vspdProgAccessList, Marshal.OffsetOf(typeof(AccessEntry), "AccessState").ToInt32() + Marshal.SizeOf(typeof(AccessEntry)) * i, accessList[i].AccessState);
                 byte[] maskBytes = Encoding.Unicode.GetBytes(accessList[i].Mask);
-                Marshal.Copy(maskBytes, 0, IntPtr.Add(vspdProgAccessList, Marshal.SizeOf(typeof(PortEntry)) * i), maskBytes.Length);
-                Marshal.WriteInt16(vspdProgAccessList, Marshal.SizeOf(typeof(PortEntry)) * i + maskBytes.Length, 0);
+                Marshal.Copy(maskBytes, 0, IntPtr.Add(vspdProgAccessList, Marshal.SizeOf(typeof(AccessEntry)) * i), maskBytes.Length);
+                Marshal.WriteInt16(vspdProgAccessList, Marshal.SizeOf(typeof(AccessEntry)) * i + maskBytes.Length, 0);
             }
 
             bool succ = SetAccessList(new StringBuilder(Port), vspdProgAccessList, vspdProgAccessSize);
@@ -677,14 +675,14 @@ namespace CommonHelper
             {
                 return false;
             }
-            // Byte1 to Byte4 hold DTR, RTS, OUT1 and OUT2, the same mapping QueryBus uses to read
-            // wiring back. The order of the writes does not matter.
-            int wrStructSize = Marshal.SizeOf(typeof(ByteQuad));
+            // The same layout QueryBus uses to read the wiring back. The order of the writes does
+            // not matter.
+            int wrStructSize = Marshal.SizeOf(typeof(WiringBlock));
             IntPtr ptr = Marshal.AllocHGlobal(wrStructSize);
-            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte2").ToInt32(), wr.RTS);
-            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte1").ToInt32(), wr.DTR);
-            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte4").ToInt32(), wr.OUT2);
-            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(ByteQuad), "Byte3").ToInt32(), wr.OUT1);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(WiringBlock), "RTS").ToInt32(), wr.RTS);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(WiringBlock), "DTR").ToInt32(), wr.DTR);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(WiringBlock), "OUT2").ToInt32(), wr.OUT2);
+            Marshal.WriteByte(ptr, Marshal.OffsetOf(typeof(WiringBlock), "OUT1").ToInt32(), wr.OUT1);
             bool succ = SetWiring(new StringBuilder(Port), ptr, wrStructSize);
             Marshal.FreeHGlobal(ptr);
             return succ;
