@@ -652,11 +652,11 @@ namespace CommonHelper
         /// 设置指定端口的波特率是不是严格按照程序设置的波特率
         /// </summary>
         /// <param name="Port">端口名称</param>
-        /// <param name="SetStrictBaudrate">true: 严格遵循 false: 普通模式</param>
+        /// <param name="StrictBaudrate">true: 严格遵循 false: 普通模式</param>
         /// <returns>返回设置是否成功</returns>
-        public bool SetStrictBaudrate(string Port, bool SetStrictBaudrate)
+        public bool SetStrictBaudrate(string Port, bool StrictBaudrate)
         {
-            return VSPDHelper.SetStrictBaudrate(new StringBuilder(Port), SetStrictBaudrate);
+            return VSPDHelper.SetStrictBaudrate(new StringBuilder(Port), StrictBaudrate);
         }
 
         /// <summary>
